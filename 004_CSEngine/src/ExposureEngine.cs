@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+
+namespace CSEngine
+{
+    /// <summary>
+    /// All exposure state and events here are static, so every instance and caller share one
+    /// camera, one set of flags and one set of subscribers.
+    /// </summary>
+    public class ExposureEngine
+    {
+        public static int Exposure;
+        public static LLDrv.LowLevelDriver Camera;
+        public static bool AbortExposure;
+        public static Definitions.FrameType CurrentExposureFrameType;
+        public static Definitions.ExposureSequenceType ExposureType;
+        public static bool IsExposing;
+        public static bool FinishedLoopExposure;
+        public static ValueType ExposureStarTime;
+        public static int PreExposureDelay;
+        int Timeout;
+
+        public delegate void ExposureFinishedDelegate( [MarshalAs(UnmanagedType.U1)] bool isGood);
+        public delegate void ExposureFinishedEstimatedDelegate();
+
+        static ExposureFinishedDelegate mx;
+
+        public static event ExposureFinishedDelegate ExposureFinished
+        {
+            // Synchronized on a static accessor locks on the type itself, which serializes
+            // subscriptions from every thread.
+            [MethodImpl(MethodImplOptions.Synchronized)]
+	        add
+	        {
+                mx= (ExposureFinishedDelegate)System.Delegate.Combine(mx, value);
+	        }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+	        remove
+	        {
+                mx= (ExposureFinishedDelegate)System.Delegate.Remove(mx, value);
+	        }
+        }
+        /// <summary>
+        /// The handler list is copied before the check, so a concurrent unsubscribe cannot cause a
+        /// null call.
+        /// </summary>
+        static protected void raise_ExposureFinished([MarshalAs(UnmanagedType.U1)] bool value0)
+        {
+            ExposureFinishedDelegate d = mx; 
+            if (d != null) d(value0);
+        }
+
+        static ExposureFinishedEstimatedDelegate my;
+        public static event ExposureFinishedEstimatedDelegate ExposureFinishedEstimated
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+	        add
+	        {
+                my= (ExposureFinishedEstimatedDelegate)System.Delegate.Combine(my, value);
+	        }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+	        remove
+	        {
+                my= (ExposureFinishedEstimatedDelegate)System.Delegate.Remove(my, value);
+	        }
+        }
+        /// <summary>
+        /// This event is raised with no arguments, and only when at least one handler is
+        /// subscribed.
+        /// </summary>
+        static protected void raise_ExposureFinishedEstimated()
+        {
+            ExposureFinishedEstimatedDelegate d = my; 
+            if (d != null) d();
+        }
+
+
+    };
+
+    
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+namespace CSEngine
+{
+    /// <summary>
+    /// Temperature state is static and shared with every user of the camera.
+    /// </summary>
+    public class TemperaturePooling
+    {
+        /// <summary>
+        /// Each event carries the measured temperature, the target temperature and the cooler
+        /// power.
+        /// </summary>
+        public delegate void NewTemperatureDelegate( double temperature,  double target, double power);
+
+
+        static NewTemperatureDelegate mz;
+
+        public static event NewTemperatureDelegate NewTemperature
+        {
+            [MethodImpl(MethodImplOptions.Synchronized)]
+	        add
+	        {
+                mz= (NewTemperatureDelegate)System.Delegate.Combine(mz, value);
+	        }
+            [MethodImpl(MethodImplOptions.Synchronized)]
+	        remove
+	        {
+                mz= (NewTemperatureDelegate)System.Delegate.Remove(mz, value);
+	        }
+        }
+        static protected void raise_NewTemperature(double value0, double value1, double value2)
+        {
+            NewTemperatureDelegate d = mz; 
+            if (d != null) d(value0, value1, value2);
+        }
+
+        public static LLDrv.LowLevelDriver Camera;
+        /// <summary>
+        /// Reading is enabled by default. The last values read as 0 until they are first updated.
+        /// </summary>
+        public static bool ReadTemperature = true;
+        public static double LastTemperature = 0;
+        public static double LastSetTemperature = 0;
+
+    };
+}
