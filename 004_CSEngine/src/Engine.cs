@@ -51,7 +51,7 @@ namespace CSEngine
             SeqEng = new SequenceEngine();
             FileMan = new FileManager();
             Camera = new LowLevelDriver();
-            Camera.IsDravonixRelease = true;
+            Camera.IsOrionRelease = true;
             Exposure = new ExposureEngine();
             // ExposureEngine and TemperaturePooling are configured through static members, so
             // every Engine instance shares one camera and one set of handlers.
@@ -66,6 +66,7 @@ namespace CSEngine
             TemperaturePooling.NewTemperature += new TemperaturePooling.NewTemperatureDelegate(ev_NewTemperature);
             // The polling thread is created as a foreground thread, so the process keeps running
             // until Clean stops the loop.
+            TemperaturePooling.ReadTemperature = true;
             Thread tempPoolingThread = new Thread(TemperaturePooling.TemperaturePoolingThread);
             tempPoolingThread.Start();
             // Hook the sequence events only after the camera and exposure engine are set, since a
@@ -125,12 +126,12 @@ namespace CSEngine
         {
             return FileMan.SaveImage(id, filename);
         }
-        public unsafe int CreateDocFromBuffer(MultiMatrix* m, [MarshalAs(UnmanagedType.I1)] bool isFromCamera, FrameType type)
+        public unsafe int CreateDocFromBuffer(MultiMatrix* m, [MarshalAs(UnmanagedType.I1)] bool isFromCamera, Definitions.FrameType type)
         {
             // A dark frame also becomes the last dark frame, so a later dark replaces the earlier
             // one.
             int docID = FileMan.CreateDoc(m, isFromCamera);
-            if (type == FrameType.Dark)
+            if (type == Definitions.FrameType.Dark)
             {
                 FileMan.LastDarkFrameID = docID;
             }

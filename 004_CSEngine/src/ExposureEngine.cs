@@ -22,6 +22,35 @@ namespace CSEngine
         public static int PreExposureDelay;
         int Timeout;
 
+        /// <summary>
+        /// Waits the pre-exposure delay, exposes, and waits for the image; an abort ends either wait.
+        /// Raises ExposureFinished with whether a frame is ready.
+        /// </summary>
+        public static void ExposureThread()
+        {
+            IsExposing = true;
+            bool isGood = false;
+            try
+            {
+                DateTime start = DateTime.Now;
+                while (!AbortExposure && (DateTime.Now - start).TotalMilliseconds < PreExposureDelay)
+                    System.Threading.Thread.Sleep(10);
+                if (!AbortExposure)
+                {
+                    Camera.StartExposure(Exposure);
+                    while (!AbortExposure && !Camera.IsImageReady())
+                        System.Threading.Thread.Sleep(10);
+                    isGood = !AbortExposure;
+                }
+            }
+            catch (Exception)
+            {
+                isGood = false;
+            }
+            IsExposing = false;
+            raise_ExposureFinished(isGood);
+        }
+
         public delegate void ExposureFinishedDelegate( [MarshalAs(UnmanagedType.U1)] bool isGood);
         public delegate void ExposureFinishedEstimatedDelegate();
 

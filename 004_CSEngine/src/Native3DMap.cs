@@ -1,15 +1,20 @@
 using System.Runtime.InteropServices;
 
 [StructLayout(LayoutKind.Sequential, Size = 96)]
-public struct MultiMatrix
+public unsafe struct MultiMatrix
 {
-
-    long _unused;
+    /// <summary>One plane (mono) or three (RGB), all of the same size.</summary>
+    public int Planes;
+    public Matrix* Plane0;
+    public Matrix* Plane1;
+    public Matrix* Plane2;
 };
 
 [StructLayout(LayoutKind.Sequential, Size = 64)]
-public struct Matrix
+public unsafe struct Matrix
 {
-    long _unused;
-
+    public int Width;
+    public int Height;
+    /// <summary>Width * Height floats, row after row, in unmanaged memory.</summary>
+    public float* Data;
 };

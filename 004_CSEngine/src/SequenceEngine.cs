@@ -170,7 +170,7 @@ namespace CSEngine
                 // The name is FileName, then the run number, then the type and exposure. For
                 // example, "M31" with NrRuns 3 for a 30000 ms light frame gives "M313L30.fit".
                 name = FileName + (CurrentTask.NrRuns + f) + type + exposure + ".fit";
-                path = Dir + "\\" + name;
+                path = Path.Combine(Dir, name);
                 // The directory is listed again on every try and compared by exact string. The
                 // counter keeps rising until the name is free, so existing files are never
                 // overwritten.

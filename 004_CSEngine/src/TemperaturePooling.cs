@@ -37,6 +37,32 @@ namespace CSEngine
             if (d != null) d(value0, value1, value2);
         }
 
+        static int Generation;
+
+        /// <summary>
+        /// Reads the temperature, set point and cooler power of a connected camera about once a second
+        /// while ReadTemperature is true; a newer polling thread ends the older one.
+        /// </summary>
+        public static void TemperaturePoolingThread()
+        {
+            int generation = System.Threading.Interlocked.Increment(ref Generation);
+            while (ReadTemperature && generation == Generation)
+            {
+                try
+                {
+                    if (Camera != null && Camera.IsConnected())
+                    {
+                        LastTemperature = Camera.GetTemperature();
+                        LastSetTemperature = Camera.GetSetPointTemperature();
+                        raise_NewTemperature(LastTemperature, LastSetTemperature, Camera.GetCoolingPower());
+                    }
+                }
+                catch (Exception) { }
+                for (int i = 0; i < 10 && ReadTemperature; i++)
+                    System.Threading.Thread.Sleep(100);
+            }
+        }
+
         public static LLDrv.LowLevelDriver Camera;
         /// <summary>
         /// Reading is enabled by default. The last values read as 0 until they are first updated.
