@@ -1,5 +1,6 @@
 using ASCOM.Interface;
 using ASCOM.Helper;
+using ASCOM.JallaVex;
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -42,9 +43,7 @@ namespace ASCOM.MivaRa
             // Relative paths resolve against the current directory, so it is pointed at the folder
             // holding this assembly before the low-level driver is created.
             string dll = Assembly.GetExecutingAssembly().Location;
-            // The folder is everything before the last backslash of the assembly's full path.
-            int idx=dll.LastIndexOf(@"\");
-            System.Environment.CurrentDirectory=dll.Substring(0, idx);
+            System.Environment.CurrentDirectory=System.IO.Path.GetDirectoryName(dll);
             Drv = new LLDrv.LowLevelDriver();
             Drv.IsOrionRelease = false;
         }
@@ -551,7 +550,7 @@ namespace ASCOM.MivaRa
                 ClearLastError();
                 try
                 {
-                    DateTime LastDate = Drv.GetLastExposureStartTime();
+                    DateTime LastDate = (DateTime)Drv.GetLastExposureStartTime();
                     // The time is written as year-month-day, a literal T, then time of day with
                     // milliseconds, e.g. 2000-01-02T03:04:05.678. No time zone is appended and no
                     // conversion is done here.

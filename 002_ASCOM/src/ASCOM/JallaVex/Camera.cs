@@ -62,7 +62,7 @@ namespace ASCOM.JallaVex
             // "C:\Drivers\G3.dll" gives "C:\Drivers". It must run before the low-level driver is
             // created so that its relative file paths resolve there. This changes the directory
             // for the whole host process, not just this driver.
-            Environment.CurrentDirectory = drv_path.Substring(0, drv_path.LastIndexOf("\\"));
+            Environment.CurrentDirectory = System.IO.Path.GetDirectoryName(drv_path);
 
             // Init main driver
             try

@@ -26,7 +26,7 @@ namespace ASCOM.JallaVex
     // Whenever there is no translation for a string in the current language, the English translation is used.
     //
     // IMPORTANT: The language files are searched for in the folder of the executing assembly.
-    internal class Language
+    public class Language
     {
         /// <summary>
         /// Taken from the file name: translation.Spanish.cst gives "Spanish".
