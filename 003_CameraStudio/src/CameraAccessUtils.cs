@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using CSEngine;
+using File = System.IO.File;
 
 namespace CameraStudio
 {
@@ -30,24 +31,24 @@ namespace CameraStudio
         public static string UserPageFile = "userpage.hex";
 
         /// <summary>
-        /// Starts the process and returns "OK" at once without waiting for it, so callers cannot
-        /// rely on the script having finished or succeeded.
+        /// Starts the process and returns "OK" once it has ended, so callers read what the script
+        /// wrote; its exit code is not checked.
         /// </summary>
         public static string RunCommand(string command, string arguments)
         {
-            string CameraStudioPath = Assembly.GetExecutingAssembly().Location;
+            string CameraStudioPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             // Changes the working directory for the whole process to the executable's folder, so
             // relative paths such as UserPageFile resolve there from now on.
-            Environment.CurrentDirectory = CameraStudioPath.Substring(0, CameraStudioPath.LastIndexOf("\\"));
+            Environment.CurrentDirectory = CameraStudioPath;
 
             try
             {
                 ProcessStartInfo startInfo = new ProcessStartInfo();
-                startInfo.FileName = command;
+                startInfo.FileName = command.Trim();
                 startInfo.Arguments = arguments;
                 startInfo.RedirectStandardOutput = false;
                 startInfo.UseShellExecute = true;
-                startInfo.WorkingDirectory = CameraStudioPath.Substring(0, CameraStudioPath.LastIndexOf("\\"));
+                startInfo.WorkingDirectory = CameraStudioPath;
                 startInfo.CreateNoWindow = false;
                 // The runas verb only works with UseShellExecute set to true, which is also why
                 // output cannot be redirected.
@@ -55,6 +56,7 @@ namespace CameraStudio
                 Process proc = new Process();
                 proc.StartInfo = startInfo;
                 proc.Start();
+                proc.WaitForExit();
                 return "OK";
             }
             catch (Exception e)
@@ -142,8 +144,6 @@ namespace CameraStudio
 
             try
             {
-                // RunCommand does not wait for the script, so the temporary file may still hold
-                // the result of an earlier read.
                 RunCommand(command, "\"" + tempFile + "\"");
                 using (StreamReader sr = File.OpenText(tempFile))
                 {

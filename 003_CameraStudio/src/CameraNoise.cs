@@ -1,7 +1,7 @@
 using CameraStudio;
-using CameraStudio.Plugins;
+using Plugins;
 using CSEngine;
-using CSEngine.Definitions;
+using static CSEngine.Definitions;
 using System.Threading;
 
 namespace CameraStudio
@@ -12,7 +12,7 @@ namespace CameraStudio
         /// <summary>
         /// Returns 0 at once; the real result reaches the delegate later from a worker thread.
         /// </summary>
-        public static float GetCameraNoise(Engine eg, CameraStudio.Plugins.GetNoiseDelegate del)
+        public static float GetCameraNoise(Engine eg, Plugins.GetNoiseDelegate del)
         {
             GetNoise(eg, del);
             return 0f;
@@ -105,7 +105,7 @@ namespace CameraStudio
 
             public void Capture()
             {
-                EG.StartCapture(FrameType.Bias, ExposureSequenceType.Linear, 0, 1, 1, false, null, false, 0, false);
+                EG.StartCapture(FrameType.Bias, ExposureSequenceType.Single, 0, 1, 1, false, null, false, 0, false);
 
             }
 
@@ -119,7 +119,7 @@ namespace CameraStudio
         }
 
 
-        private static float GetNoise(Engine eg, CameraStudio.Plugins.GetNoiseDelegate del)
+        private static float GetNoise(Engine eg, Plugins.GetNoiseDelegate del)
         {
 
             GetNoiseProcedure proc = new GetNoiseProcedure();

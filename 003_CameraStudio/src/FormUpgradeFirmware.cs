@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using CSEngine;
-using CSEngine.Definitions;
+using static CSEngine.Definitions;
 using System.IO;
 
 namespace CameraStudio
@@ -62,8 +62,8 @@ namespace CameraStudio
         /// </summary>
         void CloseForm()
         {
-            if (PL != null && PL.GetPlugin(Plugins.PluginType.Advanced) != null)
-                PL.GetPlugin(Plugins.PluginType.Advanced).Close();
+            if (PL != null && PL.GetPlugin(Plugins.PluginType.CameraTester) != null)
+                PL.GetPlugin(Plugins.PluginType.CameraTester).Close();
             EC.Close();
             Close();
         }
@@ -123,7 +123,7 @@ namespace CameraStudio
 
         private void FormUpgradeFirmware_Load(object sender, EventArgs e)
         {
-            if (PL != null && PL.GetPlugin(Plugins.PluginType.Advanced) != null)
+            if (PL != null && PL.GetPlugin(Plugins.PluginType.CameraTester) != null)
             {
                 bt_advanced.Visible = true;
             }
@@ -304,8 +304,8 @@ namespace CameraStudio
             int time = 0;
             int sleeptime = 1;
 
-            EG.StartCapture(FrameType.FRAME_BIAS,
-                            ExposureSequenceType.ESEQ_CONTINUOUS,
+            EG.StartCapture(FrameType.Bias,
+                            ExposureSequenceType.Single,
                             0, 1, 1, false, null, false, 0, false);
             
             float last = -1;
@@ -367,7 +367,7 @@ namespace CameraStudio
 
         private void bt_advanced_Click(object sender, EventArgs e)
         {
-            PL.GetPlugin(Plugins.PluginType.Advanced).Show();
+            PL.GetPlugin(Plugins.PluginType.CameraTester).Show();
         }
 
         private void InitializeComponent()

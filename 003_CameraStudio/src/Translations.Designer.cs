@@ -5,6 +5,7 @@ namespace CameraStudio
     using System.Windows.Forms;
     using System.IO;
     using System.Reflection;
+    using ASCOM.JallaVex;
 
 	internal static class Translations
 	{

@@ -82,6 +82,10 @@ namespace Plugins
         void ClearFlash();
     }
 
+    public interface IProvider
+    {
+    }
+
     public interface ILoader
     {
         IProvider RequestProvider(Type providerType);
