@@ -42,7 +42,7 @@ namespace CameraStudio
             try
             {
                 string AppPath1 = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                Environment.CurrentDirectory = AppPath1.Substring(0, AppPath1.LastIndexOf("\\"));
+                Environment.CurrentDirectory = Path.GetDirectoryName(AppPath1);
                 string AppPath = Application.StartupPath;
 
                 DirectoryInfo d = new DirectoryInfo(AppPath);
@@ -79,7 +79,8 @@ namespace CameraStudio
                 if (item.Tag != null)
                     SetText(item, item.Tag.ToString());
 
-            FormTranslated(f);
+            if (FormTranslated != null)
+                FormTranslated(f);
         }
  
 

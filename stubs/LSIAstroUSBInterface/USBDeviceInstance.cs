@@ -138,7 +138,6 @@ namespace LSIAstroUSBInterface
             double target = s.CoolerOn ? s.SetPoint : 20;
             double step = Math.Min(Math.Abs(target - s.Temperature), seconds);
             s.Temperature += Math.Sign(target - s.Temperature) * step;
-            s.DutyCycle = (ushort)(s.CoolerOn ? Math.Min(50, Math.Max(0, (20 - s.Temperature) * 2)) : 0);
         }
 
         public bool GetTemperature(double* temperature)
@@ -155,7 +154,7 @@ namespace LSIAstroUSBInterface
         public void SetSetPoint(double t) { UpdateCooling(); S.SetPoint = t; }
         public double GetSetPoint() { return S.SetPoint; }
         public void SetCoolingDutyCycle(ushort cycle) { S.DutyCycle = cycle; }
-        public ushort GetCoolingDutyCycle() { UpdateCooling(); return S.DutyCycle; }
+        public ushort GetCoolingDutyCycle() { return S.DutyCycle; }
         public bool CanGetCoolerPower() { return S.Connected; }
 
         public void PulseGuide(byte direction, ushort duration) { S.GuideEnd = DateTime.Now.AddMilliseconds(duration); }
