@@ -86,9 +86,12 @@ namespace CSEngine
         /// </summary>
         public void Clean()
         {
-            // Only clears the flag the polling loop checks; it does not wait for the thread to
-            // exit, so one last reading may still be raised.
+            // Clears the flag the polling loop checks; it does not wait for the thread to
+            // exit, so one last reading may still be raised. The shared static events drop this
+            // engine's handlers, so a later Engine gets its exposures alone.
             TemperaturePooling.ReadTemperature = false;
+            ExposureEngine.ExposureFinished -= new ExposureEngine.ExposureFinishedDelegate(ev_ExposureFinished);
+            TemperaturePooling.NewTemperature -= new TemperaturePooling.NewTemperatureDelegate(ev_NewTemperature);
 
         }
         public void LoadCMYGSettings(int offsetX, int offsetY, [MarshalAs(UnmanagedType.I1)] bool autoLevels, int encoding, float mgGain, float yeGain, float cyGain, float gGain, [MarshalAs(UnmanagedType.I1)] bool noiseRedux)
