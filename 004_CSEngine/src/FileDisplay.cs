@@ -172,16 +172,23 @@ namespace CSEngine
             Background(box, out background, out noise);
             if (box.Count == 0 || peak - background <= 5 * Math.Max(noise, 1e-3f))
                 return null;
+            // The centroid within the star's radius, taken again around each result so that the
+            // window sits on the star.
             int radius = Math.Max(starSize, 3);
-            double sum = 0, sx = 0, sy = 0;
-            for (int y = Math.Max(0, py - radius); y <= Math.Min(h - 1, py + radius); y++)
-                for (int x = Math.Max(0, px - radius); x <= Math.Min(w - 1, px + radius); x++)
-                {
-                    double v = d[y * w + x] - background;
-                    if (v <= 0 || (x - px) * (x - px) + (y - py) * (y - py) > radius * radius) continue;
-                    sum += v; sx += v * x; sy += v * y;
-                }
-            float fx = (float)(sx / sum), fy = (float)(sy / sum);
+            float fx = px, fy = py;
+            for (int pass = 0; pass < 3; pass++)
+            {
+                double sum = 0, sx = 0, sy = 0;
+                for (int y = Math.Max(0, py - 2 * radius); y <= Math.Min(h - 1, py + 2 * radius); y++)
+                    for (int x = Math.Max(0, px - 2 * radius); x <= Math.Min(w - 1, px + 2 * radius); x++)
+                    {
+                        double v = d[y * w + x] - background;
+                        if (v <= 0 || (x - fx) * (x - fx) + (y - fy) * (y - fy) > radius * radius) continue;
+                        sum += v; sx += v * x; sy += v * y;
+                    }
+                fx = (float)(sx / sum);
+                fy = (float)(sy / sum);
+            }
             double flux = 0, moment = 0;
             for (int y = Math.Max(0, py - half); y <= Math.Min(h - 1, py + half); y++)
                 for (int x = Math.Max(0, px - half); x <= Math.Min(w - 1, px + half); x++)

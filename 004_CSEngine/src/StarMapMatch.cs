@@ -111,7 +111,7 @@ namespace CSEngine
                             StarMap aRef = Compare;
                             // Undoes the rotation of the compare A star about the compare image
                             // center before the offset is taken, replacing the rough offset above.
-                            Quadruple.RotateCoordinates(-addMe.Rotation, Compare.Quadruples[ctr2].FirstStar.X, aRef.Quadruples[ctr2].FirstStar.Y, aRef.ImageCenterX, aRef.ImageCenterY, ref tmp1, ref tmp2);
+                            Quadruple.RotateCoordinates(addMe.Rotation, Compare.Quadruples[ctr2].FirstStar.X, aRef.Quadruples[ctr2].FirstStar.Y, aRef.ImageCenterX, aRef.ImageCenterY, ref tmp1, ref tmp2);
                             // The stored Scale is reset to 1, yet the local Scale is still used to
                             // divide the offsets below.
                             addMe.Scale = 1.0;
