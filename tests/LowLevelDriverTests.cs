@@ -54,7 +54,10 @@ namespace Tests
             Assert.Equal(2, drv.GetBinX());
             Assert.Throws<Exception>(() => drv.SetBin(0, 1));
             Assert.Throws<Exception>(() => drv.SetBin(5, 5));
-            Assert.Throws<Exception>(() => drv.SetBin(1, 2));
+            drv.SetBin(1, 2);
+            Assert.Equal(2, drv.GetBinY());
+            Env.Reset("101");
+            Assert.Throws<Exception>(() => Connected().SetBin(1, 2));
         }
 
         [Fact]
