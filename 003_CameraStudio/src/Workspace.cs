@@ -59,7 +59,7 @@ namespace CameraStudio
             System.EventHandler handler = OnMenuItemClick;
             if (item != null && handler != null)
             {
-                handler(this, new MenuClickEventArgs(item.GetCurrentParent().Text, item.Text));
+                handler(this, new MenuClickEventArgs(item.OwnerItem.Text, item.Text));
             }
         }
         #endregion
