@@ -99,7 +99,7 @@ namespace CameraStudio
                         if (UsePassword)
                             e.Password = Password;
                         e.Extract(unpackDirectory, ExtractExistingFileAction.OverwriteSilently);
-                        string regularPath = Path.GetTempPath() + "\\" + e.FileName;
+                        string regularPath = Path.Combine(Path.GetTempPath(), e.FileName);
                         return regularPath;
 
                     }
