@@ -8,24 +8,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class CameraStudioTests : IDisposable
+    public class CameraStudioTests : MainWindowTest
     {
-        FormCameraStudio Main;
-
-        public CameraStudioTests() { Env.Reset(); }
-
-        public void Dispose()
-        {
-            if (Main != null) Main.Close();
-        }
-
-        FormCameraStudio Start()
-        {
-            Main = new FormCameraStudio();
-            Main.Show();
-            return Main;
-        }
-
         static T Find<T>(Control parent, string name) where T : Control { return (T)parent.Controls.Find(name, true)[0]; }
 
         [Fact]

@@ -7,17 +7,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class FirmwareUpgradeTests : IDisposable
+    public class FirmwareUpgradeTests : MainWindowTest
     {
-        FormCameraStudio Main;
-
-        public FirmwareUpgradeTests() { Env.Reset(); }
-
-        public void Dispose()
-        {
-            if (Main != null) Main.Close();
-        }
-
         /// <summary>Presses Program in the upgrade dialog, answering Yes or OK to every message box it shows.</summary>
         static void Program(FormUpgradeFirmware f, string path, bool package)
         {
@@ -44,9 +35,7 @@ namespace Tests
         public void TheDialogProgramsAFirmwareFileAndAPackage()
         {
             if (InProgram.RanElsewhere(GetType())) return;
-            Main = new FormCameraStudio();
-            Main.Show();
-            Main.EG.Camera.Connect();
+            Start().EG.Camera.Connect();
             Directory.CreateDirectory(Env.Root);
             string elf = Path.Combine(Env.Root, "plain.elf");
             System.IO.File.WriteAllText(elf, "firmware");

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
+using CameraStudio;
 using Xunit;
 
 namespace Tests
@@ -58,6 +59,26 @@ namespace Tests
             {
                 if (test is IDisposable) ((IDisposable)test).Dispose();
             }
+        }
+    }
+
+    /// <summary>A test of the program: its main window, shown, and closed after the test.</summary>
+    public abstract class MainWindowTest : IDisposable
+    {
+        protected FormCameraStudio Main;
+
+        protected MainWindowTest() { Env.Reset(); }
+
+        protected FormCameraStudio Start()
+        {
+            Main = new FormCameraStudio();
+            Main.Show();
+            return Main;
+        }
+
+        public void Dispose()
+        {
+            if (Main != null) Main.Close();
         }
     }
 }

@@ -7,24 +7,8 @@ using Xunit;
 
 namespace Tests
 {
-    public class PluginTests : IDisposable
+    public class PluginTests : MainWindowTest
     {
-        FormCameraStudio Main;
-
-        public PluginTests() { Env.Reset(); }
-
-        public void Dispose()
-        {
-            if (Main != null) Main.Close();
-        }
-
-        FormCameraStudio Start()
-        {
-            Main = new FormCameraStudio();
-            Main.Show();
-            return Main;
-        }
-
         ToolStripMenuItem Menu(string text)
         {
             foreach (ToolStripMenuItem m in Main.menuStrip1.Items)
