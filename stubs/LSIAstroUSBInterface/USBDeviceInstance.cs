@@ -52,7 +52,7 @@ namespace LSIAstroUSBInterface
             return string.IsNullOrEmpty(v) ? fallback : v;
         }
 
-        public static string StateFolder
+        static string StateFolder
         {
             get
             {
