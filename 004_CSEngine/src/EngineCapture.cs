@@ -183,8 +183,7 @@ namespace CSEngine
                     if (sum != 0) Utils.Utils.matrix_transform_scalar(plane, mean / sum);
                 }
             }
-            Module1.ih(mosaic);
-            Module1.delete(mosaic);
+            Module1.ReleaseMultiMatrix(mosaic, 1);
             return rgb;
         }
     }

@@ -93,10 +93,7 @@ namespace CSEngine
             if (keepUndo)
                 Undos.Add(new Undo { FileMatrix = old, Order = Undos.Count });
             else
-            {
-                Module1.ih(old);
-                Module1.delete(old);
-            }
+                Module1.ReleaseMultiMatrix(old, 1);
         }
 
         /// <summary>Writes the image as FITS: 16-bit when every value is a whole number in 0..65535, else 32-bit float. Non-zero on success.</summary>
@@ -120,10 +117,7 @@ namespace CSEngine
         void FreeImage()
         {
             if (Image != null)
-            {
-                Module1.ih(Image);
-                Module1.delete(Image);
-            }
+                Module1.ReleaseMultiMatrix(Image, 1);
             Image = null;
         }
 
@@ -192,7 +186,7 @@ namespace CSEngine
                                 case 32: raw = BitConverter.ToInt32(v, 0); break;
                                 case -32: raw = BitConverter.ToSingle(v, 0); break;
                                 case -64: raw = BitConverter.ToDouble(v, 0); break;
-                                default: Module1.ih(m); Module1.delete(m); return null;
+                                default: Module1.ReleaseMultiMatrix(m, 1); return null;
                             }
                             d[i] = (float)(raw * scale + zero);
                         }

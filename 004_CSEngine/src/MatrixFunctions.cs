@@ -38,6 +38,14 @@ namespace OllLowLevel
             m->Data = null;
         }
 
+        /// <summary>Gives a the size and pixels of c, freeing a's old pixels and c's struct.</summary>
+        public static void Replace(Matrix* a, Matrix* c)
+        {
+            FreeMatrix(a);
+            *a = *c;
+            Module1.delete(c);
+        }
+
         /// <summary>Bilinear sample; 0 outside the matrix.</summary>
         public static float Sample(Matrix* m, float x, float y)
         {
@@ -179,19 +187,13 @@ internal unsafe partial class Module1
     /// <summary>Grows the matrix by the margins, the content staying at the top left.</summary>
     internal static void hh(Matrix* a, int left, int right, int top, int bottom)
     {
-        Matrix* c = hi(a, 0, 0, a->Width + left + right, a->Height + top + bottom, false);
-        MatrixMemory.FreeMatrix(a);
-        *a = *c;
-        delete(c);
+        MatrixMemory.Replace(a, hi(a, 0, 0, a->Width + left + right, a->Height + top + bottom, false));
     }
 
     /// <summary>Moves the margins: the content moves left by left and up by top (negative values move it right and down).</summary>
     internal static void hg(Matrix* a, int left, int right, int top, int bottom)
     {
-        Matrix* c = hi(a, left, top, a->Width, a->Height, false);
-        MatrixMemory.FreeMatrix(a);
-        *a = *c;
-        delete(c);
+        MatrixMemory.Replace(a, hi(a, left, top, a->Width, a->Height, false));
     }
 
     /// <summary>The mean of a.</summary>

@@ -29,11 +29,11 @@ namespace CSEngine
             int size = 2 * radius + 1;
             double[] score = new double[size * size];
             int best = 0;
+            float[] b = new float[a.Length];
             for (int k = 0; k < score.Length; k++)
             {
                 float ox = x + (k % size - radius) * step, oy = y + (k / size - radius) * step;
                 double meanB = 0, ab = 0, bb = 0;
-                float[] b = new float[a.Length];
                 for (int j = 0; j < ny; j++)
                     for (int i = 0; i < nx; i++)
                         meanB += b[j * nx + i] = MatrixMemory.Sample(m, x0 + ox + i * step, y0 + oy + j * step);

@@ -42,10 +42,7 @@ namespace Utils
             for (int p = 0; p < m->Planes; p++)
             {
                 Matrix* a = MatrixMemory.Plane(m, p);
-                Matrix* c = Module1.hu(a->Width + left + right, a->Height + top + bottom, a);
-                matrix_free(a);
-                *a = *c;
-                delete(c);
+                MatrixMemory.Replace(a, Module1.hu(a->Width + left + right, a->Height + top + bottom, a));
             }
         }
 
