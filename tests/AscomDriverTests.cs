@@ -48,7 +48,11 @@ namespace Tests
             try
             {
                 G3Settings.Default.FastReadout = true;
-                Assert.True(Driver().FastReadout);
+                ASCOM.JallaVex.Camera cam = Driver();
+                Assert.True(cam.FastReadout);
+                cam.FastReadout = false;
+                Assert.False(G3Settings.Default.FastReadout);
+                Assert.False(G3Settings.Default.OverScan);
                 OldSettings.Default.Offset = 200;
                 ASCOM.MivaRa.Camera old = OldDriver();
                 int[,] image = Expose(() => old.ImageReady, () => old.StartExposure(0, false), () => old.ImageArray);
@@ -56,9 +60,40 @@ namespace Tests
             }
             finally
             {
-                G3Settings.Default.Reload();
+                G3Settings.Default.Reset();
                 OldSettings.Default.Reload();
             }
+        }
+
+        [Fact]
+        public void LyubaBinsThroughBothDrivers()
+        {
+            Env.Reset("101");
+            ASCOM.JallaVex.Camera cam = Driver();
+            cam.BinX = 2;
+            cam.BinY = 2;
+            cam.NumX = 640;
+            cam.NumY = 512;
+            int[,] image = Expose(() => cam.ImageReady, () => cam.StartExposure(0.01, true), () => cam.ImageArray);
+            Assert.Equal(new[] { 640, 512 }, new[] { image.GetLength(0), image.GetLength(1) });
+
+            ASCOM.MivaRa.Camera old = OldDriver();
+            old.BinY = 4;
+            old.BinX = 4;
+            Assert.Equal(new[] { 4, 4 }, new[] { (int)old.BinX, (int)old.BinY });
+        }
+
+        [Fact]
+        public void AFullFrameImageArrayVariantWithTracingOnTakesSeconds()
+        {
+            System.IO.File.Delete(Path.Combine(Environment.GetEnvironmentVariable("ASCOM_PROFILE_DIR"), "profile.txt"));
+            ASCOM.JallaVex.Camera cam = Driver();
+            Expose(() => cam.ImageReady, () => cam.StartExposure(0.01, true), () => cam.ImageArray);
+            System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+            object[,] image = (object[,])cam.ImageArrayVariant;
+            Assert.Equal(752, image.GetLength(0));
+            Assert.InRange(watch.Elapsed.TotalSeconds, 0, 10);
+            cam.Dispose();
         }
 
         [Fact]
@@ -117,9 +152,10 @@ namespace Tests
             Assert.Contains("Starting initialisation", log);
         }
 
-        /// <summary>Opens the driver's setup dialog, sets the gain in it and presses OK.</summary>
-        static void SetGainInTheSetupDialog(Action setupDialog, int gain)
+        /// <summary>Opens the driver's setup dialog, sets the gain in it and presses OK; returns the dialog's title.</summary>
+        static string SetGainInTheSetupDialog(Action setupDialog, int gain)
         {
+            string title = null;
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
             timer.Tick += (s, e) =>
             {
@@ -127,6 +163,7 @@ namespace Tests
                     if (f is ASCOM.JallaVex.SetupDialogForm)
                     {
                         timer.Stop();
+                        title = f.Text;
                         ((System.Windows.Forms.NumericUpDown)f.Controls.Find("numericUpDownGain", true)[0]).Value = gain;
                         ((System.Windows.Forms.Button)f.Controls.Find("cmdOK", true)[0]).PerformClick();
                         return;
@@ -134,17 +171,20 @@ namespace Tests
             };
             timer.Start();
             setupDialog();
+            return title;
         }
 
         [Fact]
         public void TheSetupDialogsSaveTheirSettingsOnOK()
         {
+            // In a process of its own, so that 001's dialog is translated by what 001 loads.
+            if (InProgram.RanElsewhere(GetType())) return;
             try
             {
-                SetGainInTheSetupDialog(Driver().SetupDialog, 201);
-                Assert.Equal(201, G3Settings.Default.Gain);
-                SetGainInTheSetupDialog(OldDriver().SetupDialog, 202);
+                Assert.Equal("Camera Setup", SetGainInTheSetupDialog(OldDriver().SetupDialog, 202));
                 Assert.Equal(202, OldSettings.Default.Gain);
+                Assert.Equal("Camera Setup", SetGainInTheSetupDialog(Driver().SetupDialog, 201));
+                Assert.Equal(201, G3Settings.Default.Gain);
             }
             finally
             {

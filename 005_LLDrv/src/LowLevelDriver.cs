@@ -40,13 +40,13 @@ namespace LLDrv
                 case 2:
                     s.Description = "Orion camera, Sony ICX419";
                     s.CameraXSize = 752; s.CameraYSize = 582; s.PixelSizeX = 8.6f; s.PixelSizeY = 8.3f;
-                    s.CanSetTemperature = true; s.CanGetCoolerPower = true; s.CanAsymmetricBin = true;
+                    s.CanSetTemperature = true; s.CanGetCoolerPower = true;
                     break;
                 case 3:
                 case 4:
                     s.Description = "G4 camera";
                     s.CameraXSize = 1392; s.CameraYSize = 1040; s.PixelSizeX = 6.45f; s.PixelSizeY = 6.45f;
-                    s.CanSetTemperature = true; s.CanGetCoolerPower = true; s.CanAsymmetricBin = true;
+                    s.CanSetTemperature = true; s.CanGetCoolerPower = true;
                     break;
                 case 101:
                 case 102:
@@ -57,6 +57,7 @@ namespace LLDrv
                     return null;
             }
             s.Model = (sbyte)model;
+            s.CanAsymmetricBin = true;
             s.IsColor = model % 2 == 0;
             s.MaxBinX = 4; s.MaxBinY = 4;
             s.MaxADU = 65535;

@@ -77,15 +77,17 @@ namespace ASCOM.Utilities
     {
         public bool Enabled;
         string LogFile;
+        StreamWriter Writer;
 
-        /// <summary>Logs to the given file, or with an empty path to ASCOM.type.date.txt in the profile's logs folder.</summary>
+        /// <summary>Logs to the given file, or with an empty path to ASCOM.type.date.time.txt in the profile's logs folder.
+        /// The file is opened at the first line and stays open until Dispose.</summary>
         public TraceLogger(string logFileName, string logFileType)
         {
             if (string.IsNullOrEmpty(logFileName))
             {
                 string dir = Path.Combine(Profile.Folder, "logs");
                 Directory.CreateDirectory(dir);
-                logFileName = Path.Combine(dir, "ASCOM." + logFileType + "." + DateTime.Now.ToString("yyyyMMdd") + ".txt");
+                logFileName = Path.Combine(dir, "ASCOM." + logFileType + "." + DateTime.Now.ToString("yyyyMMdd.HHmmss.fffffff") + ".txt");
             }
             LogFile = logFileName;
         }
@@ -94,7 +96,11 @@ namespace ASCOM.Utilities
         {
             if (!Enabled) return;
             lock (this)
-                File.AppendAllText(LogFile, line + Environment.NewLine);
+            {
+                if (Writer == null)
+                    Writer = new StreamWriter(new FileStream(LogFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)) { AutoFlush = true };
+                Writer.WriteLine(line);
+            }
         }
 
         public void LogMessage(string identifier, string message)
@@ -110,6 +116,8 @@ namespace ASCOM.Utilities
         public void Dispose()
         {
             Enabled = false;
+            lock (this)
+                Writer?.Dispose();
         }
     }
 }

@@ -46,6 +46,7 @@ namespace ASCOM.MivaRa
             System.Environment.CurrentDirectory=System.IO.Path.GetDirectoryName(dll);
             Drv = new LLDrv.LowLevelDriver();
             Drv.IsOrionRelease = false;
+            Translations.SearchTranslationFiles();
         }
         //
         // Register or unregister driver for ASCOM

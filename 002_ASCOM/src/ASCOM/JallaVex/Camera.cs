@@ -1430,7 +1430,7 @@ namespace ASCOM.JallaVex
                 }
                 tl.LogMessage("FastReadout Set", value.ToString());
                 Drv.SetFastReadout(value);
-                ASCOMG3CameraDriver.Properties.Settings.Default.OverScan = true;
+                ASCOMG3CameraDriver.Properties.Settings.Default.FastReadout = value;
                 ASCOMG3CameraDriver.Properties.Settings.Default.Save();
 
             }
