@@ -21,7 +21,7 @@ namespace Tests
             Assert.Equal(0, EG.Camera.Connect());
             EG.ExposureFinished += (good, id, isNew) => Add("finished " + good + " " + (id >= 0) + " " + isNew);
             EG.ExposureAborted += () => Add("aborted");
-            EG.RequestCameraShutter += cover => Add("shutter " + cover);
+            EG.RequestCameraShutter += cover => { Add("shutter " + cover); EG.IsCameraCovered = cover; };
             EG.RequestDither += () => Add("dither");
             EG.SeqEng.SequenceFinished += () => Add("sequence finished");
         }
@@ -90,27 +90,30 @@ namespace Tests
             EG.SeqEng.BaseFileName = "M31";
             EG.SeqEng.Tasks.Add(new SequenceTask { ExposureDuration = 20, ExposureType = Definitions.FrameType.Light, BinX = 4, BinY = 4, Repeats = 2, Run = true });
             EG.SeqEng.Tasks.Add(new SequenceTask { ExposureDuration = 0, ExposureType = Definitions.FrameType.Bias, BinX = 4, BinY = 4, Repeats = 1, Run = true });
+            EG.SeqEng.Tasks.Add(new SequenceTask { ExposureDuration = 10, ExposureType = Definitions.FrameType.Flat, BinX = 4, BinY = 4, Repeats = 1, Run = true });
             EG.SeqEng.RunSequence();
             WaitFor(() => Count("sequence finished") == 1);
-            Assert.Equal(new[] { "dither", "finished True True True", "dither", "finished True True True", "shutter True", "finished True True True", "sequence finished" }, Events);
+            Assert.Equal(new[] { "dither", "finished True True True", "dither", "finished True True True", "shutter True", "finished True True True", "shutter False", "finished True True True", "sequence finished" }, Events);
             Assert.Equal("taken", System.IO.File.ReadAllText(Path.Combine(dir, "M311L0.fit")));
-            foreach (string name in new[] { "M312L0.fit", "M313L0.fit", "M311B.fit" })
+            foreach (string name in new[] { "M312L0.fit", "M313L0.fit", "M311B.fit", "M311F.fit" })
                 Assert.True(System.IO.File.Exists(Path.Combine(dir, name)), name);
         }
 
         [Fact]
-        public void AutoDarkTakesAndSubtractsTheDarkOfTheSameLength()
+        public void AutoDarkTakesAndSubtractsTheDarkOfTheSameLengthAndSize()
         {
             Start();
             EG.IsCameraCovered = true;
-            EG.StartCapture(Definitions.FrameType.Light, Definitions.ExposureSequenceType.Single, 20, 1, 1, false, null, true, 0, true);
-            WaitFor(() => Count("finished") == 2);
-            Assert.Equal(new[] { "finished True True True", "shutter False", "finished True True True" }, Events);
-            File dark = EG.FileMan.GetFile(EG.FileMan.LastDarkFrameID);
-            File light = EG.FileMan.Files.Find(f => f != dark);
-            Assert.True(Env.Pixel(dark, 10, 10) > 500);
-            Stats s = EG.FileMan.GetStats(light.ID, 0, 0, 0, false, 0, 0, 0, false, 0, 0);
-            Assert.InRange(s.GlobalAverage, -2, 2);
+            foreach ((int bin, int finished) in new[] { (2, 2), (2, 3), (4, 5) })
+            {
+                EG.StartCapture(Definitions.FrameType.Light, Definitions.ExposureSequenceType.Single, 20, bin, bin, false, null, false, 0, true);
+                WaitFor(() => Count("finished") == finished);
+                Assert.InRange(EG.FileMan.GetStats(EG.FileMan.LastFileFromCamera, 0, 0, 0, false, 0, 0, 0, false, 0, 0).GlobalAverage, -2, 2);
+                Assert.True(Env.Pixel(EG.FileMan.GetFile(EG.FileMan.LastDarkFrameID), 10, 10) > 500);
+            }
+            // The same length and size reuses the dark; another size takes its own.
+            Assert.Equal(new[] { "finished True True True", "shutter False", "finished True True True", "finished True True False",
+                "shutter True", "finished True True True", "shutter False", "finished True True True" }, Events);
         }
 
         [Fact]

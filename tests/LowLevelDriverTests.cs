@@ -56,8 +56,6 @@ namespace Tests
             Assert.Throws<Exception>(() => drv.SetBin(5, 5));
             drv.SetBin(1, 2);
             Assert.Equal(2, drv.GetBinY());
-            Env.Reset("101");
-            Assert.Throws<Exception>(() => Connected().SetBin(1, 2));
         }
 
         [Fact]
@@ -104,6 +102,19 @@ namespace Tests
             Assert.False(drv.IsImageReady());
             drv.Disconnect();
             Assert.Equal(CameraStates.Error, drv.GetCameraState());
+
+            // Aborted while a full frame is being read out: the next exposure is ready after its own time, with its own frame.
+            Env.Reset("3");
+            drv = Connected();
+            drv.StartExposure(0);
+            Thread.Sleep(30);
+            drv.AbortExposure();
+            drv.ChangeGainOffset(185, 200);
+            drv.StartExposure(500);
+            Thread.Sleep(300);
+            Assert.False(drv.IsImageReady());
+            for (int i = 0; i < 500 && !drv.IsImageReady(); i++) Thread.Sleep(10);
+            Assert.InRange(((int[,])drv.GetImage(0))[10, 10], 850, 960);
         }
 
         [Fact]

@@ -28,6 +28,12 @@ namespace Tests
             Bitmap range = FM.GetImage(id);
             Assert.Equal(0, range.GetPixel(0, 0).R);
             Assert.Equal(255, range.GetPixel(63, 0).R);
+            // With no scale range set, the points follow data below 0 and above 65535.
+            id = Doc((x, y) => -500 + x * 1300);
+            FM.SetHistogramParameters(id, 0, 0, (int)Definitions.ScaleType.Range);
+            range = FM.GetImage(id);
+            Assert.Equal(new[] { -500.0, 81400 }, new[] { FM.GetHistogramParameters(id).Min, FM.GetHistogramParameters(id).Max });
+            Assert.InRange(range.GetPixel(32, 0).R, 120, 135);
 
             id = Doc((x, y) => 1000 + (x * 7 + y * 13) % 21 + (x == 5 && y == 5 ? 60000 : 0));
             double width = double.MaxValue;

@@ -121,6 +121,10 @@ namespace Tests
             Assert.Equal("LRGB", lrgb.FileName);
             Assert.Equal(64 * 600f, Utils.Utils.getPixelSum(lrgb.GetCurrentMatrix()), 0);
             Assert.True(Env.Pixel(lrgb, 7, 0) > Env.Pixel(lrgb, 0, 0));
+            // An enlarged luminance keeps its value up to the edges.
+            lum = EG.FileMan.CreateDoc(Env.Image(3, 3, (x, y) => 10000), false);
+            lrgb = EG.FileMan.GetFile(EG.FileMan.CombineLRGB(r, g, b, false, lum, 100));
+            Assert.Equal(Env.Pixel(lrgb, 3, 3), Env.Pixel(lrgb, 0, 0), 3);
         }
 
         [Fact]

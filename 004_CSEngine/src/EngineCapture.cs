@@ -30,9 +30,11 @@ namespace CSEngine
             CapturePreExposureDelay = preExposureDelay;
             CaptureUseAutoDark = useAutoDark && frameType == Definitions.FrameType.Light;
             CaptureAborted = false;
-            // A light frame with auto dark needs the dark of its length; it is taken first when asked
-            // for or when there is none yet.
-            AutoDarkThenLight = CaptureUseAutoDark && (TakeAutoDarkFirst || AutoDarkLength != exposureLenght || FileMan.GetFile(FileMan.LastDarkFrameID) == null);
+            // A light frame with auto dark needs the dark of its length and size; it is taken first when
+            // asked for or when there is none yet.
+            File dark = FileMan.GetFile(FileMan.LastDarkFrameID);
+            AutoDarkThenLight = CaptureUseAutoDark && (TakeAutoDarkFirst || AutoDarkLength != exposureLenght || dark == null
+                || dark.GetCurrentMatrix()->Plane0->Width != Camera.GetSubframeWidth() || dark.GetCurrentMatrix()->Plane0->Height != Camera.GetSubframeHeight());
             BeginFrame(AutoDarkThenLight ? Definitions.FrameType.Dark : frameType, exposureLenght, preExposureDelay);
         }
 
@@ -44,7 +46,7 @@ namespace CSEngine
             {
                 if (RequestCameraShutter != null) RequestCameraShutter(true);
             }
-            else if (frameType == Definitions.FrameType.Light && IsCameraCovered)
+            else if (!needsCover && IsCameraCovered)
             {
                 if (RequestCameraShutter != null) RequestCameraShutter(false);
             }
@@ -71,13 +73,16 @@ namespace CSEngine
             }
             Definitions.FrameType type = ExposureEngine.CurrentExposureFrameType;
             MultiMatrix* m = ReadCameraImage();
-            if (type == Definitions.FrameType.Light && CaptureUseAutoDark && FileMan.GetFile(FileMan.LastDarkFrameID) != null)
-                Module1.jf(m, FileMan.GetFile(FileMan.LastDarkFrameID).GetCurrentMatrix());
+            File dark = type == Definitions.FrameType.Light && CaptureUseAutoDark ? FileMan.GetFile(FileMan.LastDarkFrameID) : null;
+            if (dark != null)
+                Module1.jf(m, dark.GetCurrentMatrix());
             if (Camera.IsLastImageColor() && NewBufferColorFormat != 0)
                 m = CMYGToRGB(m);
 
             int docID;
-            bool isNewDoc = IsCreateNewBuffer || AutoDarkThenLight || FileMan.GetFile(FileMan.LastFileFromCamera) == null;
+            // A light corrected with the last dark does not replace that dark.
+            bool isNewDoc = IsCreateNewBuffer || AutoDarkThenLight || FileMan.GetFile(FileMan.LastFileFromCamera) == null
+                || (dark != null && FileMan.LastFileFromCamera == FileMan.LastDarkFrameID);
             if (isNewDoc)
             {
                 docID = CreateDocFromBuffer(m, true, type);

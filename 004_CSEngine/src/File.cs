@@ -6,13 +6,13 @@ using OllLowLevel;
 
 namespace CSEngine
 {
-    /// <summary>The display stretch of a document: black and white points and the range they move in.</summary>
+    /// <summary>The display stretch of a document: black and white points and the range they move in (none until a caller sets one).</summary>
     public class HistogramParameters
     {
         public double Min;
         public double Max;
         public double ScaleMin;
-        public double ScaleMax = 65535;
+        public double ScaleMax;
         public Definitions.ScaleType Type = Definitions.ScaleType.Medium;
 
         public void SetHistogramParameters(double min, double max, double scaleMin, double scaleMax, Definitions.ScaleType type)

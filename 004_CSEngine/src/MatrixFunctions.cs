@@ -169,7 +169,7 @@ internal unsafe partial class Module1
         float sx = (float)a->Width / width, sy = (float)a->Height / height;
         for (int y = 0; y < height; y++)
             for (int x = 0; x < width; x++)
-                c->Data[y * width + x] = MatrixMemory.Sample(a, Math.Min((x + 0.5f) * sx - 0.5f, a->Width - 1), Math.Min((y + 0.5f) * sy - 0.5f, a->Height - 1));
+                c->Data[y * width + x] = MatrixMemory.Sample(a, Math.Max(0, Math.Min((x + 0.5f) * sx - 0.5f, a->Width - 1)), Math.Max(0, Math.Min((y + 0.5f) * sy - 0.5f, a->Height - 1)));
         return c;
     }
 

@@ -29,6 +29,7 @@ namespace LSIAstroUSBInterface
             public DateTime LastCooling = DateTime.Now, GuideEnd = DateTime.MinValue;
             public ushort[] Frame;
             public Timer Timer;
+            public int Stops; // StopExposure counts up, so a read-out of a stopped exposure knows it
             public Random Noise = new Random();
         }
 
@@ -167,16 +168,17 @@ namespace LSIAstroUSBInterface
             StopExposure();
             State s = S;
             s.Exposure = (int)ms;
+            int stops = s.Stops;
             fixed (USBDeviceInstance* self = &this)
             {
                 IntPtr device = (IntPtr)self;
-                s.Timer = new Timer(_ => ((USBDeviceInstance*)device)->ReadOut(), null, ms, Timeout.Infinite);
+                s.Timer = new Timer(_ => ((USBDeviceInstance*)device)->ReadOut(stops), null, ms, Timeout.Infinite);
             }
             return true;
         }
 
         /// <summary>A frame of the ROI: a bias level that follows the offset, read noise, and dark signal growing with the exposure time.</summary>
-        void ReadOut()
+        void ReadOut(int stops)
         {
             State s = S;
             ushort[] frame = new ushort[width * height];
@@ -188,16 +190,20 @@ namespace LSIAstroUSBInterface
                     double gauss = Math.Sqrt(-2 * Math.Log(1 - s.Noise.NextDouble())) * Math.Cos(2 * Math.PI * s.Noise.NextDouble());
                     frame[i] = (ushort)Math.Max(0, Math.Min(65535, bias + dark + noise * gauss));
                 }
-            s.Frame = frame;
-            colorImage = s.X & 1;
-            imageReady = 1;
+            lock (s)
+            {
+                if (stops != s.Stops) return;
+                s.Frame = frame;
+                colorImage = s.X & 1;
+                imageReady = 1;
+            }
         }
 
         public void StopExposure()
         {
             State s = S;
             if (s.Timer != null) { s.Timer.Dispose(); s.Timer = null; }
-            imageReady = 0;
+            lock (s) { s.Stops++; imageReady = 0; }
         }
 
         public bool IsExposing() { return S.Timer != null && imageReady == 0; }
