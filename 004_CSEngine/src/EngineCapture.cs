@@ -42,14 +42,8 @@ namespace CSEngine
         void BeginFrame(Definitions.FrameType frameType, int exposureLenght, int preExposureDelay)
         {
             bool needsCover = frameType == Definitions.FrameType.Dark || frameType == Definitions.FrameType.Bias;
-            if (needsCover && !IsCameraCovered)
-            {
-                if (RequestCameraShutter != null) RequestCameraShutter(true);
-            }
-            else if (!needsCover && IsCameraCovered)
-            {
-                if (RequestCameraShutter != null) RequestCameraShutter(false);
-            }
+            if (needsCover != IsCameraCovered && RequestCameraShutter != null)
+                RequestCameraShutter(needsCover);
             ExposureEngine.CurrentExposureFrameType = frameType;
             StartExposure(exposureLenght, preExposureDelay);
         }
