@@ -4,6 +4,7 @@ using System.Drawing;
 using System.IO;
 using System.Threading;
 using CSEngine;
+using OllLowLevel;
 using Xunit;
 using File = CSEngine.File;
 
@@ -114,6 +115,23 @@ namespace Tests
             // The same length and size reuses the dark; another size takes its own.
             Assert.Equal(new[] { "finished True True True", "shutter False", "finished True True True", "finished True True False",
                 "shutter True", "finished True True True", "shutter False", "finished True True True" }, Events);
+
+            // A colour light is corrected plane by plane with the RGB dark.
+            EG.Clean();
+            Start("2");
+            EG.NewBufferColorFormat = 1;
+            EG.LoadCMYGSettings(0, 0, false, 0, 1, 1, 1, 1, false);
+            EG.StartCapture(Definitions.FrameType.Light, Definitions.ExposureSequenceType.Single, 500, 1, 1, true, new Rectangle(0, 0, 200, 100), true, 0, true);
+            WaitFor(() => Count("finished") == 7);
+            MultiMatrix* light = EG.FileMan.GetFile(EG.FileMan.LastFileFromCamera).GetCurrentMatrix();
+            Assert.Equal(3, light->Planes);
+            for (int p = 0; p < 3; p++)
+            {
+                Matrix* a = MatrixMemory.Plane(light, p);
+                double sum = 0;
+                for (int i = 0; i < a->Width * a->Height; i++) sum += a->Data[i];
+                Assert.InRange(sum / (a->Width * a->Height), -1, 1);
+            }
         }
 
         [Fact]

@@ -68,10 +68,10 @@ namespace CSEngine
             Definitions.FrameType type = ExposureEngine.CurrentExposureFrameType;
             MultiMatrix* m = ReadCameraImage();
             File dark = type == Definitions.FrameType.Light && CaptureUseAutoDark ? FileMan.GetFile(FileMan.LastDarkFrameID) : null;
-            if (dark != null)
-                Module1.jf(m, dark.GetCurrentMatrix());
             if (Camera.IsLastImageColor() && NewBufferColorFormat != 0)
                 m = CMYGToRGB(m);
+            if (dark != null)
+                Module1.jf(m, dark.GetCurrentMatrix());
 
             int docID;
             // A light corrected with the last dark does not replace that dark.
