@@ -126,12 +126,7 @@ namespace Tests
             MultiMatrix* light = EG.FileMan.GetFile(EG.FileMan.LastFileFromCamera).GetCurrentMatrix();
             Assert.Equal(3, light->Planes);
             for (int p = 0; p < 3; p++)
-            {
-                Matrix* a = MatrixMemory.Plane(light, p);
-                double sum = 0;
-                for (int i = 0; i < a->Width * a->Height; i++) sum += a->Data[i];
-                Assert.InRange(sum / (a->Width * a->Height), -1, 1);
-            }
+                Assert.InRange(Module1.gx(MatrixMemory.Plane(light, p)), -1, 1);
         }
 
         [Fact]
