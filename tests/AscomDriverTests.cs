@@ -57,6 +57,9 @@ namespace Tests
                 ASCOM.MivaRa.Camera old = OldDriver();
                 int[,] image = Expose(() => old.ImageReady, () => old.StartExposure(0, false), () => old.ImageArray);
                 Assert.InRange(Mean(image), 880, 920);
+                Env.Reset(attached: false);
+                Assert.Equal("Camera not found", Assert.Throws<Exception>(() => new ASCOM.JallaVex.Camera().Connected = true).Message);
+                Assert.Equal("Camera not found", Assert.Throws<Exception>(() => new ASCOM.MivaRa.Camera().Connected = true).Message);
             }
             finally
             {
@@ -185,6 +188,10 @@ namespace Tests
                 Assert.Equal(202, OldSettings.Default.Gain);
                 Assert.Equal("Camera Setup", SetGainInTheSetupDialog(Driver().SetupDialog, 201));
                 Assert.Equal(201, G3Settings.Default.Gain);
+                System.Windows.Forms.Form menuForm = new System.Windows.Forms.Form();
+                menuForm.Controls.Add(new System.Windows.Forms.MenuStrip());
+                ((System.Windows.Forms.MenuStrip)menuForm.Controls[0]).Items.Add(new System.Windows.Forms.ToolStripSeparator());
+                ASCOM.JallaVex.FormsCollection.GetAllFormControls(menuForm);
             }
             finally
             {

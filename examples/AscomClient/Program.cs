@@ -18,10 +18,13 @@ static class Program
             camera.SetupDialog();
             return 0;
         }
-        camera.Connected = true;
-        if (!camera.Connected)
+        try
         {
-            Console.WriteLine("no camera");
+            camera.Connected = true;
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine("no camera: " + e.Message);
             return 1;
         }
         Console.WriteLine(camera.Description);

@@ -319,8 +319,9 @@ namespace ASCOM.MivaRa
                 {
                     // Gain, offset, readout speed and overscan from the saved settings are pushed
                     // to the device right after connecting. A fresh connection therefore always
-                    // starts with the stored values.
-                    Drv.Connect();
+                    // starts with the stored values. A failed connect is thrown to the caller.
+                    if (Drv.Connect() != 0)
+                        ThrowException(Drv.GetLastError());
                     LoadDefinitions();
                 }
                 else

@@ -490,9 +490,8 @@ namespace ASCOM.JallaVex
 
                     try
                     {
-                        // Connect failures, including a null Drv or a non-zero status, are only
-                        // logged and never thrown. Callers must read Connected to learn the
-                        // outcome.
+                        // Connect failures, including a null Drv or a non-zero status, are
+                        // logged and thrown to the caller.
                         int connectStatus = 0;
                         if (Drv == null)
                         { throw new Exception("Drv is null"); }
@@ -501,17 +500,21 @@ namespace ASCOM.JallaVex
                             connectStatus = Drv.Connect();
                             tl.LogMessage("Camera", "Connect attempt return: " + connectStatus);
                             if (connectStatus != 0)
+                            {
                                 tl.LogMessage("Camera", "Connection error: " + connectStatus);
+                                throw new Exception(Drv.GetLastError());
+                            }
                         }
                     }
                     catch (Exception ex)
                     {
                         tl.LogMessage("Camera", "Error connecting: " + ex.Message + " \n" + ex.Source + "\n" + ex.StackTrace);
+                        ThrowException(ex);
                     }
                     tl.LogMessage("Camera", "Camera is :" + Connected.ToString());
-                    // Runs after every connect attempt, successful or not, and pushes the saved
-                    // readout, overscan, gain and offset settings to the driver. A failure here is
-                    // thrown to the caller.
+                    // Runs after every successful connect and pushes the saved readout, overscan,
+                    // gain and offset settings to the driver. A failure here is thrown to the
+                    // caller.
                     LoadDefinitions();
                 }
                 else
@@ -1560,10 +1563,12 @@ namespace ASCOM.JallaVex
 
         /// <summary>
         /// tl is set to null, so calling any logging member after Dispose throws
-        /// NullReferenceException. Drv is left as it is.
+        /// NullReferenceException. The camera is disconnected.
         /// </summary>
         public void Dispose()
         {
+            if (Drv != null)
+                Drv.Disconnect();
             tl.Enabled = false;
             tl.Dispose();
             tl = null;

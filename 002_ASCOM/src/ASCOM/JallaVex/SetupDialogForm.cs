@@ -47,8 +47,7 @@ namespace ASCOM.JallaVex
 
             Power = 90;  // Fixed as not used.
 
-            // Translations holds this handler in a static event and nothing here removes it, so
-            // every dialog created stays referenced by Translations.
+            // Translations holds this handler in a static event; Dispose removes it.
             Translations.FormTranslated += Translations_FormTranslated;
 
         }
@@ -62,6 +61,7 @@ namespace ASCOM.JallaVex
             // Removed after the base dispose so a closed dialog is not translated again by
             // FormsCollection.TranslateAll.
             FormsCollection.Remove(this);
+            Translations.FormTranslated -= Translations_FormTranslated;
         }
         private void cmdOK_Click(object sender, EventArgs e) // OK button event handler
         {

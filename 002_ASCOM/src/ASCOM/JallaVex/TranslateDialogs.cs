@@ -245,7 +245,7 @@ namespace ASCOM.JallaVex
                         // Only the first line of the first .csts file found that has text after
                         // "SetLanguage:" is used; the rest of the line becomes the language name,
                         // spaces included.
-                        if (index != -1 && (index < line.Length - 1))
+                        if (index != -1 && (index + pattern.Length < line.Length))
                         {
                             string controllerString = line.Substring(index + pattern.Length, line.Length - index - pattern.Length);
                             file.Close();
@@ -553,9 +553,9 @@ namespace ASCOM.JallaVex
         }
         public static void GetMenuItems(MenuStrip menuStrip)
         {
-            // This assumes every top-level item is a ToolStripMenuItem; another item type on the
-            // menu strip throws InvalidCastException.
-            foreach (ToolStripMenuItem item in menuStrip.Items)
+            // Only top-level ToolStripMenuItems are searched; separators and other item types on
+            // the menu strip are skipped, as in the drop-downs.
+            foreach (ToolStripMenuItem item in menuStrip.Items.OfType<ToolStripMenuItem>())
             {
                 // recurse
                 GetMenuItems(item);
