@@ -63,6 +63,16 @@ namespace Tests
             }
             Assert.Equal(Path.Combine(Path.GetTempPath(), "mono40.elf"), System.IO.File.ReadAllText(Path.Combine(Env.CameraState, "firmware")).Trim());
             Assert.True(Main.EG.Camera.IsConnected());
+
+            // A camera already in programming mode can't tell its hardware, so no variant fits: the
+            // package is refused and the form stays open.
+            Main.EG.EnterProgrammingMode();
+            using (FormUpgradeFirmware f = new FormUpgradeFirmware(Main.EG, Main.PL) { AlreadyInProgrammingMode = true })
+            {
+                f.Show();
+                Program(f, package, true);
+                Assert.False(f.IsDisposed);
+            }
         }
     }
 }

@@ -62,6 +62,13 @@ namespace Tests
             Assert.True(done.WaitOne(20000));
             Assert.Equal(6, frames);
             Assert.InRange(noise, 7, 9);
+
+            // The camera gone after the first frame: the series ends with -1.
+            main.EG.ExposureFinished += (good, id, isNew) => main.EG.Camera.Disconnect();
+            done.Reset();
+            new CameraControl(main.EG).GetNoise(n => { noise = n; done.Set(); });
+            Assert.True(done.WaitOne(5000));
+            Assert.Equal(-1, noise);
         }
 
         [Fact]

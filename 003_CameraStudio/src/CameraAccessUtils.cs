@@ -57,6 +57,7 @@ namespace CameraStudio
                 proc.StartInfo = startInfo;
                 proc.Start();
                 proc.WaitForExit();
+                proc.Dispose();
                 return "OK";
             }
             catch (Exception e)

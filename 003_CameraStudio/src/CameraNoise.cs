@@ -47,6 +47,7 @@ namespace CameraStudio
             public bool HasnewFile = false;
             public int CurrentExposure = 0;
             public float Noise ;
+            public int Readings = 0;
             public GetNoiseDelegate Del;
 
             public const int NrOfExposures = 6;
@@ -70,27 +71,30 @@ namespace CameraStudio
 
             void EG_ExposureFinished(bool isGood, int docID, bool isNewDoc)
             {
-                // Failed frames still set HasnewFile but add nothing and start no further capture,
-                // so the series stops and Del is never called.
+                // A failed frame sets HasnewFile and ends the series: the handlers are removed and
+                // Del gets -1.
                 if (docID < 0 || isGood == false)
                 {
                     HasnewFile = true;
+                    Close();
+                    Del(-1);
                     return;
                 }
                 LatestFile = EG.FileMan.GetFile(docID);
                 HasnewFile = true;
                 float noise = LatestFile.TestBiasNoise();
-                // Non-positive readings are skipped yet the total is still divided by all six
-                // frames, which pulls the average down.
+                // Non-positive readings are skipped, and the total is divided by the readings kept;
+                // with none kept the result stays 0.
                 if (noise > 0)
                 {
                     Noise += noise;
+                    Readings++;
                 }
                 // After the last frame the handlers are removed before Del runs, so a new
                 // measurement started from Del is not caught by this instance.
                 if (CurrentExposure == (NrOfExposures-1))
                 {
-                    Noise /= (float)NrOfExposures;
+                    Noise /= (float)System.Math.Max(Readings, 1);
                     CurrentExposure++;
                     Close();
                     Del(Noise);

@@ -82,6 +82,7 @@ namespace CameraStudio
             }
             base.Dispose(disposing);
             FormsCollection.Remove(this);
+            this.EG.NewTemperature -= new Engine.NewTemperatureDelegate(EG_NewTemperature);
         }
 
         private void EG_NewTemperature(double temperature, double target, double power)

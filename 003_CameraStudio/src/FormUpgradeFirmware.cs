@@ -160,27 +160,24 @@ namespace CameraStudio
 
             if (UsingSpecialFirmwareFile)
             {
-                if (!AlreadyInProgrammingMode)
+                try
                 {
-                    try
-                    {
-                        ff = new FirmwareFiles(textBoxPath.Text);
-                        ff.Open = true;
-                        // An empty list means no variant in the package matches this camera's
-                        // colour type and hardware version.
-                        compatibleFirmwares = ff.GetCompatibleFirmwares(isColor, hardVer);
+                    ff = new FirmwareFiles(textBoxPath.Text);
+                    ff.Open = true;
+                    // An empty list means no variant in the package matches this camera's colour
+                    // type and hardware version, or the defaults above in programming mode.
+                    compatibleFirmwares = ff.GetCompatibleFirmwares(isColor, hardVer);
 
-                        if (compatibleFirmwares.Count == 0)
-                        {
-                            MessageBox.Show(Translations.Get("T_0226"));
-                            return;
-                        }
-                    }
-                    catch (Exception x)
+                    if (compatibleFirmwares.Count == 0)
                     {
-                        MessageBox.Show(Translations.Get("T_0227") + ": " + Translations.GetFromEnglish(x.Message));
+                        MessageBox.Show(Translations.Get("T_0226"));
                         return;
                     }
+                }
+                catch (Exception x)
+                {
+                    MessageBox.Show(Translations.Get("T_0227") + ": " + Translations.GetFromEnglish(x.Message));
+                    return;
                 }
             }
             else
@@ -286,7 +283,7 @@ namespace CameraStudio
             {
                 Cursor.Current = Cursors.Default;
                 MessageBox.Show(Translations.Get("T_0233") + ": " + Translations.GetFromEnglish(x.Message));
-                Close();
+                CloseForm();
             }
         }
 

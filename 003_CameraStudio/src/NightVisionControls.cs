@@ -264,6 +264,7 @@ namespace CameraStudio
                 SizeF size = e.Graphics.MeasureString(this.Text, this.Font);
 
                 e.Graphics.DrawRectangle(p, r);
+                p.Dispose();
                  // Fills behind the caption first so the frame line does not show through the
                  // text.
                  e.Graphics.FillRectangle(SystemBrushes.Window, new RectangleF(6, 0, size.Width, size.Height)); 
@@ -305,6 +306,7 @@ namespace CameraStudio
                 Pen p = new Pen(SystemColors.InactiveBorder);
                 Rectangle r = new Rectangle(0, 0, this.Size.Width, this.Size.Height);
                 pe.Graphics.DrawRectangle(p, r);
+                p.Dispose();
             }
             else
             {
@@ -423,8 +425,6 @@ namespace CameraStudio
                     BorderWas3DSingle = true;
                     width = 2;
                 }
-                else
-                    BorderWas3DSingle = false;
 
                 base.OnPaint(pe);
 
@@ -432,6 +432,7 @@ namespace CameraStudio
                 Pen p = new Pen(SystemColors.InactiveBorder, width);
                 Rectangle r = new Rectangle(0, 0, this.Size.Width, this.Size.Height);
                 pe.Graphics.DrawRectangle(p, r);
+                p.Dispose();
             }
             else
             {              
