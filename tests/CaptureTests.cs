@@ -98,6 +98,9 @@ namespace Tests
             Assert.Equal("taken", System.IO.File.ReadAllText(Path.Combine(dir, "M311L0.fit")));
             foreach (string name in new[] { "M312L0.fit", "M313L0.fit", "M311B.fit", "M311F.fit" })
                 Assert.True(System.IO.File.Exists(Path.Combine(dir, name)), name);
+            EG.SeqEng.TimeBefore = 5;
+            EG.SeqEng.TimeBetween = 2;
+            Assert.Equal(TimeSpan.Zero, EG.SeqEng.RemainingTime);
         }
 
         [Fact]

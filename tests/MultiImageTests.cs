@@ -92,6 +92,11 @@ namespace Tests
 
             int empty = FieldDoc(0, 0, 0, 1);
             Assert.False(EG.AlignImagesAutoStar(new List<int> { reference, empty }, reference, 20, 3, 10));
+
+            StarMapMatch one = new StarMapMatch(null, null, 0);
+            one.QuadrupleMatches.Add(new QuadrupleMatch { OffsetX = 300 });
+            one.RemoveLargeOffsets(200);
+            Assert.Empty(one.QuadrupleMatches);
         }
 
         [Fact]

@@ -108,11 +108,16 @@ namespace CSEngine
 
         public int CreateDiskDocReference(string filename)
         {
-            // The file is added to the list before its reference is created, so it stays there
-            // whatever the call returns.
+            // As with the other load paths, a failed reference is disposed and never added.
             File file = new File();
+            int fileID = file.CreateDiskDocReference(filename);
+            if (fileID == -1)
+            {
+                file.Dispose();
+                return -1;
+            }
             Files.Add(file);
-            return file.CreateDiskDocReference(filename);
+            return fileID;
         }
 
         public Bitmap GetImage(int fileID, int* min, int* max)

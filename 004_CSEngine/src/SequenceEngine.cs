@@ -221,8 +221,9 @@ namespace CSEngine
             get
             {
                 // RemainingTime ignores the Run flag and counts bias durations, whereas
-                // TotalDuration leaves bias exposures out of the time.
-                float t = (float)(TimeBeforeStart);
+                // TotalDuration leaves bias exposures out of the time. The start delay counts only
+                // until the first frame is requested.
+                float t = TotalNrFramesDone > 0 ? 0 : (float)(TimeBeforeStart);
                 int nr = 0;
                 foreach (SequenceTask task in Tasks)
                 {
@@ -232,8 +233,9 @@ namespace CSEngine
                     nr += (r - currentR);
                 }
 
-                // There is one gap between each pair of frames, hence nr - 1 gaps.
-                return TimeSpan.FromSeconds((double)(nr - 1) * TimeBetweenImages + t);
+                // Before the first frame there is one gap between each pair of frames, hence
+                // nr - 1 gaps; once frames are done, each frame left waits one gap.
+                return TimeSpan.FromSeconds((double)(TotalNrFramesDone > 0 ? nr : nr - 1) * TimeBetweenImages + t);
 
             }
         }

@@ -49,7 +49,7 @@ namespace CSEngine
         public void RemoveLargeOffsets(int maxOffset)
         {
             //Remove any matches whose X or Y offset exceeds the allowed maximum.
-            if (this.QuadrupleMatches != null && this.QuadrupleMatches.Count >= 2)
+            if (this.QuadrupleMatches != null && this.QuadrupleMatches.Count >= 1)
             {
                 // Walks backwards so removing an entry does not shift the indexes still to be
                 // visited.
