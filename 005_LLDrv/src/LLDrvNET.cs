@@ -475,11 +475,13 @@ namespace LLDrv
             }
             if (!this.Device->Firmware((sbyte*)myPtr))
             {
+                Marshal.FreeHGlobal(myPtr);
                 return null;
             }
-            // The byte is read as signed and divided by 100. For example, 123 becomes "1.23", and
-            // the text follows the current culture's decimal separator.
-            firmwareVersion = *(sbyte*)myPtr;
+            // The byte is read as unsigned and divided by 100. For example, 123 becomes "1.23",
+            // and the text follows the current culture's decimal separator.
+            firmwareVersion = *(byte*)myPtr;
+            Marshal.FreeHGlobal(myPtr);
             float fw = (float)((float)firmwareVersion / 100.0);
             return Convert.ToString(fw);
         }

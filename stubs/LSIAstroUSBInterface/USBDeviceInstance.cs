@@ -110,7 +110,7 @@ namespace LSIAstroUSBInterface
 
         public bool Firmware(sbyte* version)
         {
-            *version = sbyte.Parse(Setting("LSI_CAMERA_FIRMWARE", "123"));
+            *version = (sbyte)byte.Parse(Setting("LSI_CAMERA_FIRMWARE", "123"));
             return S.Connected;
         }
 
