@@ -223,7 +223,8 @@ namespace CSEngine
                 // RemainingTime ignores the Run flag and counts bias durations, whereas
                 // TotalDuration leaves bias exposures out of the time. The start delay counts only
                 // until the first frame is requested.
-                float t = TotalNrFramesDone > 0 ? 0 : (float)(TimeBeforeStart);
+                bool started = TotalNrFramesDone > 0;
+                float t = started ? 0 : (float)(TimeBeforeStart);
                 int nr = 0;
                 foreach (SequenceTask task in Tasks)
                 {
@@ -235,7 +236,7 @@ namespace CSEngine
 
                 // Before the first frame there is one gap between each pair of frames, hence
                 // nr - 1 gaps; once frames are done, each frame left waits one gap.
-                return TimeSpan.FromSeconds((double)(TotalNrFramesDone > 0 ? nr : nr - 1) * TimeBetweenImages + t);
+                return TimeSpan.FromSeconds((double)(started ? nr : nr - 1) * TimeBetweenImages + t);
 
             }
         }
