@@ -129,7 +129,7 @@ namespace Tests
             MultiMatrix* light = EG.FileMan.GetFile(EG.FileMan.LastFileFromCamera).GetCurrentMatrix();
             Assert.Equal(3, light->Planes);
             for (int p = 0; p < 3; p++)
-                Assert.InRange(Module1.gx(MatrixMemory.Plane(light, p)), -1, 1);
+                Assert.InRange(Module1.MatrixMean(MatrixMemory.Plane(light, p)), -1, 1);
         }
 
         [Fact]

@@ -71,7 +71,7 @@ namespace CSEngine
             if (Camera.IsLastImageColor() && NewBufferColorFormat != 0)
                 m = CMYGToRGB(m);
             if (dark != null)
-                Module1.jf(m, dark.GetCurrentMatrix());
+                Module1.SubtractMultiMatrix(m, dark.GetCurrentMatrix());
 
             int docID;
             // A light corrected with the last dark does not replace that dark.
@@ -159,7 +159,7 @@ namespace CSEngine
                 for (int p = 0; p < 3; p++)
                 {
                     Matrix* plane = MatrixMemory.Plane(rgb, p);
-                    Matrix* copy = Module1.hi(plane, 0, 0, w, h, false);
+                    Matrix* copy = Module1.CopyMatrixArea(plane, 0, 0, w, h, false);
                     for (int y = 1; y < h - 1; y++)
                         for (int x = 1; x < w - 1; x++)
                         {

@@ -54,7 +54,7 @@ namespace CSEngine
         public delegate void ExposureFinishedDelegate( [MarshalAs(UnmanagedType.U1)] bool isGood);
         public delegate void ExposureFinishedEstimatedDelegate();
 
-        static ExposureFinishedDelegate mx;
+        static ExposureFinishedDelegate ExposureFinishedHandler;
 
         public static event ExposureFinishedDelegate ExposureFinished
         {
@@ -63,36 +63,36 @@ namespace CSEngine
             [MethodImpl(MethodImplOptions.Synchronized)]
 	        add
 	        {
-                mx= (ExposureFinishedDelegate)System.Delegate.Combine(mx, value);
+                ExposureFinishedHandler= (ExposureFinishedDelegate)System.Delegate.Combine(ExposureFinishedHandler, value);
 	        }
             [MethodImpl(MethodImplOptions.Synchronized)]
 	        remove
 	        {
-                mx= (ExposureFinishedDelegate)System.Delegate.Remove(mx, value);
+                ExposureFinishedHandler= (ExposureFinishedDelegate)System.Delegate.Remove(ExposureFinishedHandler, value);
 	        }
         }
         /// <summary>
         /// The handler list is copied before the check, so a concurrent unsubscribe cannot cause a
         /// null call.
         /// </summary>
-        static protected void raise_ExposureFinished([MarshalAs(UnmanagedType.U1)] bool value0)
+        static protected void raise_ExposureFinished([MarshalAs(UnmanagedType.U1)] bool isGood)
         {
-            ExposureFinishedDelegate d = mx; 
-            if (d != null) d(value0);
+            ExposureFinishedDelegate d = ExposureFinishedHandler; 
+            if (d != null) d(isGood);
         }
 
-        static ExposureFinishedEstimatedDelegate my;
+        static ExposureFinishedEstimatedDelegate ExposureFinishedEstimatedHandler;
         public static event ExposureFinishedEstimatedDelegate ExposureFinishedEstimated
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 	        add
 	        {
-                my= (ExposureFinishedEstimatedDelegate)System.Delegate.Combine(my, value);
+                ExposureFinishedEstimatedHandler= (ExposureFinishedEstimatedDelegate)System.Delegate.Combine(ExposureFinishedEstimatedHandler, value);
 	        }
             [MethodImpl(MethodImplOptions.Synchronized)]
 	        remove
 	        {
-                my= (ExposureFinishedEstimatedDelegate)System.Delegate.Remove(my, value);
+                ExposureFinishedEstimatedHandler= (ExposureFinishedEstimatedDelegate)System.Delegate.Remove(ExposureFinishedEstimatedHandler, value);
 	        }
         }
         /// <summary>
@@ -101,7 +101,7 @@ namespace CSEngine
         /// </summary>
         static protected void raise_ExposureFinishedEstimated()
         {
-            ExposureFinishedEstimatedDelegate d = my; 
+            ExposureFinishedEstimatedDelegate d = ExposureFinishedEstimatedHandler; 
             if (d != null) d();
         }
 

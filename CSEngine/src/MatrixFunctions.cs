@@ -65,12 +65,12 @@ namespace OllLowLevel
 
 internal unsafe partial class Module1
 {
-    internal static int ja(MultiMatrix* m) { return m->Plane0->Height; }
+    internal static int MultiMatrixHeight(MultiMatrix* m) { return m->Plane0->Height; }
 
-    internal static int jb(MultiMatrix* m) { return m->Plane0->Width; }
+    internal static int MultiMatrixWidth(MultiMatrix* m) { return m->Plane0->Width; }
 
     /// <summary>Adds a pedestal to every pixel.</summary>
-    internal static void jc(MultiMatrix* m, int pedestal)
+    internal static void AddPedestal(MultiMatrix* m, int pedestal)
     {
         for (int p = 0; p < m->Planes; p++)
         {
@@ -92,12 +92,12 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void jg(MultiMatrix* a, MultiMatrix* b) { Combine(a, b, (x, y) => x + y); }
+    internal static void AddMultiMatrix(MultiMatrix* a, MultiMatrix* b) { Combine(a, b, (x, y) => x + y); }
 
-    internal static void jf(MultiMatrix* a, MultiMatrix* b) { Combine(a, b, (x, y) => x - y); }
+    internal static void SubtractMultiMatrix(MultiMatrix* a, MultiMatrix* b) { Combine(a, b, (x, y) => x - y); }
 
     /// <summary>Flat-field division: a divided by b normalised to its mean, so that a keeps its level.</summary>
-    internal static void jh(MultiMatrix* a, MultiMatrix* b)
+    internal static void DivideMultiMatrix(MultiMatrix* a, MultiMatrix* b)
     {
         double sum = 0;
         int n = 0;
@@ -110,15 +110,15 @@ internal unsafe partial class Module1
         Combine(a, b, (x, y) => y == 0 ? x : x * mean / y);
     }
 
-    internal static MultiMatrix* ij(MultiMatrix* m) { return jn(m, 0, 0, jb(m), ja(m), false); }
+    internal static MultiMatrix* CopyMultiMatrix(MultiMatrix* m) { return CopyMultiMatrixArea(m, 0, 0, MultiMatrixWidth(m), MultiMatrixHeight(m), false); }
 
     /// <summary>Shifts every plane by a sub-pixel offset (bilinear); uncovered pixels become 0.</summary>
-    internal static void jr(MultiMatrix* m, float dx, float dy)
+    internal static void ShiftMultiMatrix(MultiMatrix* m, float dx, float dy)
     {
         for (int p = 0; p < m->Planes; p++)
         {
             Matrix* a = MatrixMemory.Plane(m, p);
-            Matrix* c = hi(a, 0, 0, a->Width, a->Height, false);
+            Matrix* c = CopyMatrixArea(a, 0, 0, a->Width, a->Height, false);
             for (int y = 0; y < a->Height; y++)
                 for (int x = 0; x < a->Width; x++)
                     a->Data[y * a->Width + x] = MatrixMemory.Sample(c, x - dx, y - dy);
@@ -128,7 +128,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>Frees the planes of a MultiMatrix (the struct itself is freed with delete).</summary>
-    internal static void ih(MultiMatrix* m)
+    internal static void FreeMultiMatrixPlanes(MultiMatrix* m)
     {
         for (int p = 0; p < 3; p++)
         {
@@ -141,18 +141,18 @@ internal unsafe partial class Module1
         m->Planes = 0;
     }
 
-    internal static MultiMatrix* jn(MultiMatrix* m, int x, int y, int width, int height, bool unused)
+    internal static MultiMatrix* CopyMultiMatrixArea(MultiMatrix* m, int x, int y, int width, int height, bool unused)
     {
         MultiMatrix* c = (MultiMatrix*)@new((ulong)sizeof(MultiMatrix));
         c->Planes = m->Planes;
-        c->Plane0 = hi(m->Plane0, x, y, width, height, unused);
-        c->Plane1 = m->Planes > 1 ? hi(m->Plane1, x, y, width, height, unused) : null;
-        c->Plane2 = m->Planes > 2 ? hi(m->Plane2, x, y, width, height, unused) : null;
+        c->Plane0 = CopyMatrixArea(m->Plane0, x, y, width, height, unused);
+        c->Plane1 = m->Planes > 1 ? CopyMatrixArea(m->Plane1, x, y, width, height, unused) : null;
+        c->Plane2 = m->Planes > 2 ? CopyMatrixArea(m->Plane2, x, y, width, height, unused) : null;
         return c;
     }
 
     /// <summary>A new matrix holding the given area of a (0 where it lies outside a).</summary>
-    internal static Matrix* hi(Matrix* a, int x, int y, int width, int height, bool unused)
+    internal static Matrix* CopyMatrixArea(Matrix* a, int x, int y, int width, int height, bool unused)
     {
         Matrix* c = MatrixMemory.NewMatrix(width, height);
         for (int r = 0; r < height; r++)
@@ -163,7 +163,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>A new matrix: a resampled to width by height.</summary>
-    internal static Matrix* hu(int width, int height, Matrix* a)
+    internal static Matrix* ResampleMatrix(int width, int height, Matrix* a)
     {
         Matrix* c = MatrixMemory.NewMatrix(width, height);
         float sx = (float)a->Width / width, sy = (float)a->Height / height;
@@ -174,30 +174,30 @@ internal unsafe partial class Module1
     }
 
     /// <summary>Scales every value by a percentage.</summary>
-    internal static void hx(Matrix* a, float percentage, bool unused)
+    internal static void ScaleMatrixByPercentage(Matrix* a, float percentage, bool unused)
     {
         for (int i = 0; i < a->Width * a->Height; i++) a->Data[i] *= percentage / 100f;
     }
 
-    internal static void ht(Matrix* a)
+    internal static void ClearMatrix(Matrix* a)
     {
         for (int i = 0; i < a->Width * a->Height; i++) a->Data[i] = 0;
     }
 
     /// <summary>Grows the matrix by the margins, the content staying at the top left.</summary>
-    internal static void hh(Matrix* a, int left, int right, int top, int bottom)
+    internal static void GrowMatrix(Matrix* a, int left, int right, int top, int bottom)
     {
-        MatrixMemory.Replace(a, hi(a, 0, 0, a->Width + left + right, a->Height + top + bottom, false));
+        MatrixMemory.Replace(a, CopyMatrixArea(a, 0, 0, a->Width + left + right, a->Height + top + bottom, false));
     }
 
     /// <summary>Moves the margins: the content moves left by left and up by top (negative values move it right and down).</summary>
-    internal static void hg(Matrix* a, int left, int right, int top, int bottom)
+    internal static void MoveMatrixContent(Matrix* a, int left, int right, int top, int bottom)
     {
-        MatrixMemory.Replace(a, hi(a, left, top, a->Width, a->Height, false));
+        MatrixMemory.Replace(a, CopyMatrixArea(a, left, top, a->Width, a->Height, false));
     }
 
     /// <summary>The mean of a.</summary>
-    internal static float gx(Matrix* a)
+    internal static float MatrixMean(Matrix* a)
     {
         double sum = 0;
         for (int i = 0; i < a->Width * a->Height; i++) sum += a->Data[i];
@@ -205,7 +205,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>The spread of a around the given mean (its standard deviation).</summary>
-    internal static float gy(Matrix* a, float mean)
+    internal static float MatrixStdDeviation(Matrix* a, float mean)
     {
         double sum = 0;
         for (int i = 0; i < a->Width * a->Height; i++) sum += (a->Data[i] - mean) * (a->Data[i] - mean);

@@ -1,4 +1,4 @@
-using h;
+using CrtImplementationDetails;
 using System;
 using System.Diagnostics;
 using System.Reflection;
@@ -252,10 +252,10 @@ internal partial class Module1 {
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
-    internal unsafe static void* ReleaseMultiMatrix(MultiMatrix* a, uint A_0)
+    internal unsafe static void* ReleaseMultiMatrix(MultiMatrix* a, uint flags)
     {
-        ih(a);
-        if ((A_0 & 1u) != 0u)
+        FreeMultiMatrixPlanes(a);
+        if ((flags & 1u) != 0u)
         {
             delete(a);
         }
@@ -292,10 +292,10 @@ internal partial class Module1 {
         return 1;
     }
 
-    internal unsafe static void* ReleaseCentroid(Centroid* a, uint A_0)
+    internal unsafe static void* ReleaseCentroid(Centroid* a, uint flags)
     {
         FreeCentroidInternals(a);
-        if ((A_0 & 1u) != 0u)
+        if ((flags & 1u) != 0u)
         {
             delete(a);
         }
@@ -304,7 +304,7 @@ internal partial class Module1 {
 
     internal unsafe static void DisposeStdBuffer(NativeBlock* a)
     {
-        fs(a, true, 0uL);
+        ResetNativeBlock(a, true, 0uL);
     }
 
     internal unsafe static void FreeCentroidInternals(Centroid* a)
@@ -346,33 +346,33 @@ internal partial class Module1 {
 
     internal unsafe static float ComputeMatrixScale(Matrix* a)
     {
-        return gy(a, gx(a));
+        return MatrixStdDeviation(a, MatrixMean(a));
     }
 
     internal unsafe static void ExpandMatrixMargins(Matrix* a, int left, int right, int top, int bottom)
     {
-        hh(a, left, right, top, bottom);
-        hg(a, -left, -right, -top, -bottom);
+        GrowMatrix(a, left, right, top, bottom);
+        MoveMatrixContent(a, -left, -right, -top, -bottom);
     }
 
     internal unsafe static Matrix* CropMatrix(Matrix* a, int x, int y, int width, int height)
     {
-        return hi(a, x, y, width, height, false);
+        return CopyMatrixArea(a, x, y, width, height, false);
     }
 
     internal unsafe static void ResetMatrix(Matrix* a)
     {
-        ht(a);
+        ClearMatrix(a);
     }
 
     internal unsafe static Matrix* ResizeMatrix(Matrix* a, int width, int height)
     {
-        return hu(width, height, a);
+        return ResampleMatrix(width, height, a);
     }
 
     internal unsafe static void ScaleMatrix(Matrix* a, float percentage)
     {
-        hx(a, percentage, false);
+        ScaleMatrixByPercentage(a, percentage, false);
     }
 
     internal static float CubicKernelWeight(float x)
@@ -395,7 +395,7 @@ internal partial class Module1 {
 
     internal unsafe static MultiMatrix* CropMultiMatrix(MultiMatrix* a, int x, int y, int width, int height)
     {
-        return jn(a, x, y, width, height, false);
+        return CopyMultiMatrixArea(a, x, y, width, height, false);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -458,7 +458,7 @@ internal partial class Module1 {
     internal static bool IsStartupPending()
     {
         int num;
-        if ((kl() && !dw) || (km() && !eb && __native_startup_state == __enative_startup_state.__uninitialized))
+        if ((IsDefaultDomainInitialized() && !StartupCompleted) || (IsNativeInitialized() && !NativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized))
         {
             num = 1;
         }
@@ -472,7 +472,7 @@ internal partial class Module1 {
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool HasInitializedFlag()
     {
-        return ea;
+        return DefaultDomainInitialized;
     }
 
     internal static void ResetUnloadCounter()
@@ -514,7 +514,7 @@ internal partial class Module1 {
     internal unsafe static void InitializeAppDomainLoad(LanguageSupport* a)
     {
         SetHandleMessage((NativeRecord8*)a, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        kp();
+        SetDefaultDomainInitialized();
     }
 
     [SecurityCritical]
@@ -535,14 +535,14 @@ internal partial class Module1 {
     internal unsafe static int ExitCallbackCleanup(void* cookie)
     {
         _exit_callback();
-        dw = false;
-        if (ef)
+        StartupCompleted = false;
+        if (CRuntimeStarted)
         {
             _cexit();
             __native_startup_state = __enative_startup_state.__uninitialized;
-            ef = false;
+            CRuntimeStarted = false;
         }
-        eb = false;
+        NativeInitialized = false;
         return 0;
     }
 
@@ -553,11 +553,11 @@ internal partial class Module1 {
     {
         if (UnloadCounter != 0 && Interlocked.Exchange(ref UnloadEntered, 1) == 0)
         {
-            bool flag = Interlocked.Decrement(ref ec) == 0;
+            bool flag = Interlocked.Decrement(ref LoadCount) == 0;
             RunAppExitCallback();
             if (flag)
             {
-                lg();
+                ClearInitialized();
             }
         }
     }
@@ -569,11 +569,11 @@ internal partial class Module1 {
     {
         try
         {
-            bool flag = Interlocked.Decrement(ref ec) == 0;
+            bool flag = Interlocked.Decrement(ref LoadCount) == 0;
             RunAppExitCallback();
             if (flag)
             {
-                lg();
+                ClearInitialized();
             }
         }
         catch (Exception nestedException)
@@ -615,10 +615,10 @@ internal partial class Module1 {
             }
             finally
             {
-                Interlocked.Increment(ref ec);
+                Interlocked.Increment(ref LoadCount);
                 flag = true;
             }
-            ld(a);
+            InitializeNative(a);
         }
         catch (Exception result)
         {
@@ -692,7 +692,7 @@ internal partial class Module1 {
     internal unsafe static void SetValueHandle(object value)
     {
         ValueHandle = null;
-        lt(value);
+        AllocateValueHandle(value);
     }
 
     [SecuritySafeCritical]
@@ -701,7 +701,7 @@ internal partial class Module1 {
     internal static bool HasValueHandle()
     {
         int num;
-        if (lu() == null)
+        if (GetValueHandleObject() == null)
         {
             num = 0;
         }
@@ -731,7 +731,7 @@ internal partial class Module1 {
         LockDepth--;
         if (LockDepth == 0)
         {
-            lv();
+            FreeValueHandle();
         }
     }
 
@@ -739,14 +739,14 @@ internal partial class Module1 {
     [SecurityCritical]
     internal static void EnterMonitor()
     {
-        Monitor.Enter(lu());
+        Monitor.Enter(GetValueHandleObject());
     }
 
     [DebuggerStepThrough]
     [SecurityCritical]
     internal static void ExitMonitor()
     {
-        Monitor.Exit(lu());
+        Monitor.Exit(GetValueHandleObject());
     }
 
     [DebuggerStepThrough]
@@ -802,9 +802,9 @@ internal partial class Module1 {
         if (AcquireLockDepth() == result)
         {
             IntPtr num2 = Marshal.AllocHGlobal(256);
-            en = (delegate*<void>*)EncodePointer(num2.ToPointer());
-            eo = en;
-            em = 32uL;
+            __onexitbegin_m = (delegate*<void>*)EncodePointer(num2.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size = 32uL;
             num = 1;
         }
         return num;

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace h
+namespace CrtImplementationDetails
 {
     internal class Progress
     {
@@ -60,29 +60,29 @@ internal unsafe partial class Module1
 {
     internal static uint __native_dllmain_reason = uint.MaxValue;
     internal static __enative_startup_state __native_startup_state;
-    internal static bool dw, ea, eb, ef;
-    internal static int ec;
-    internal static ulong em;
-    internal static delegate*<void>* en;
-    internal static delegate*<void>* eo;
+    internal static bool StartupCompleted, DefaultDomainInitialized, NativeInitialized, CRuntimeStarted;
+    internal static int LoadCount;
+    internal static ulong __exit_list_size;
+    internal static delegate*<void>* __onexitbegin_m;
+    internal static delegate*<void>* __onexitend_m;
 
-    internal static bool kl() { return ea; }
-    internal static bool km() { return eb; }
-    internal static void kp() { ea = true; }
-    internal static void ld(LanguageSupport* a) { eb = true; __native_startup_state = __enative_startup_state.__initialized; }
-    internal static void lg() { ea = false; eb = false; }
+    internal static bool IsDefaultDomainInitialized() { return DefaultDomainInitialized; }
+    internal static bool IsNativeInitialized() { return NativeInitialized; }
+    internal static void SetDefaultDomainInitialized() { DefaultDomainInitialized = true; }
+    internal static void InitializeNative(LanguageSupport* a) { NativeInitialized = true; __native_startup_state = __enative_startup_state.__initialized; }
+    internal static void ClearInitialized() { DefaultDomainInitialized = false; NativeInitialized = false; }
 
-    internal static void lt(object value) { ValueHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer(); }
+    internal static void AllocateValueHandle(object value) { ValueHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer(); }
 
-    internal static object lu() { return ValueHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(ValueHandle)).Target; }
+    internal static object GetValueHandleObject() { return ValueHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(ValueHandle)).Target; }
 
-    internal static void lv()
+    internal static void FreeValueHandle()
     {
         if (ValueHandle != null) GCHandle.FromIntPtr(new IntPtr(ValueHandle)).Free();
         ValueHandle = null;
     }
 
-    internal static void fs(NativeBlock* a, bool release, ulong size)
+    internal static void ResetNativeBlock(NativeBlock* a, bool release, ulong size)
     {
         if (release && a->Data != null) Marshal.FreeHGlobal(new IntPtr(a->Data));
         a->Data = null;

@@ -32,9 +32,9 @@ namespace CSEngine
             File reference = Manager.GetFile(referenceFile);
             // The search window and map size come from integer arithmetic on the reference matrix,
             // e.g. 1024 gives 384 for the 3/8 sizes and 256 for the /4 map size.
-            int height = Module1.ja(reference.GetCurrentMatrix()) * 3 / 8;
-            int width = Module1.jb(reference.GetCurrentMatrix()) * 3 / 8;
-            int mapsize = Module1.ja(reference.GetCurrentMatrix()) / 4;
+            int height = Module1.MultiMatrixHeight(reference.GetCurrentMatrix()) * 3 / 8;
+            int width = Module1.MultiMatrixWidth(reference.GetCurrentMatrix()) * 3 / 8;
+            int mapsize = Module1.MultiMatrixHeight(reference.GetCurrentMatrix()) / 4;
             // GetCorrelation writes its result offsets through these two unmanaged floats, so they
             // must stay allocated until the loop ends.
             float* direction = (float*)Module1.@new(sizeof(float)); if (direction != null) *direction = 0;
@@ -55,9 +55,9 @@ namespace CSEngine
                     GetCorrelation(height, width, mapsize, mapsize, (int)x, (int)y, reference, img, direction, star, 1.0f, 5);
                     x = *direction + x;
                     y = *star + y;
-                    MultiMatrix* temp = Module1.ij(img.GetCurrentMatrix());
+                    MultiMatrix* temp = Module1.CopyMultiMatrix(img.GetCurrentMatrix());
                     // The image is moved by the negated total offset so it lands on the reference.
-                    Module1.jr(temp, (float)-x, (float)-y);
+                    Module1.ShiftMultiMatrix(temp, (float)-x, (float)-y);
                     img.ReplaceImage(temp, false);
                 }
             }
@@ -73,17 +73,17 @@ namespace CSEngine
         {
             // The pedestal is applied to the destination before any operation. An op that none of
             // these branches handles still gets the pedestal.
-            Module1.jc(destination.GetCurrentMatrix(), pedestal);
+            Module1.AddPedestal(destination.GetCurrentMatrix(), pedestal);
             if (op == PixelMathOperation.Add)
             {
-                Module1.jg(destination.GetCurrentMatrix(), file2.GetCurrentMatrix());
+                Module1.AddMultiMatrix(destination.GetCurrentMatrix(), file2.GetCurrentMatrix());
             }
             else if (op == PixelMathOperation.Substract)
             {
-                Module1.jf(destination.GetCurrentMatrix(), file2.GetCurrentMatrix());
+                Module1.SubtractMultiMatrix(destination.GetCurrentMatrix(), file2.GetCurrentMatrix());
             } else if (op == PixelMathOperation.Divide)
             {
-                Module1.jh(destination.GetCurrentMatrix(), file2.GetCurrentMatrix());
+                Module1.DivideMultiMatrix(destination.GetCurrentMatrix(), file2.GetCurrentMatrix());
             }
         }
 

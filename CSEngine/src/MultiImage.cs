@@ -78,8 +78,8 @@ namespace CSEngine
                 ImageAlignmentInfo info = alignments.Find(a => a.DocID == img.ID);
                 if (info == null) return false;
                 PointF star = StarAt(img, ToPoint(info.Point1));
-                MultiMatrix* temp = Module1.ij(img.GetCurrentMatrix());
-                Module1.jr(temp, target.X - star.X, target.Y - star.Y);
+                MultiMatrix* temp = Module1.CopyMultiMatrix(img.GetCurrentMatrix());
+                Module1.ShiftMultiMatrix(temp, target.X - star.X, target.Y - star.Y);
                 img.ReplaceImage(temp, false);
             }
             return true;
@@ -133,7 +133,7 @@ namespace CSEngine
                 if (!FileIDs.Contains(img.ID) || img.ID == referenceFile) continue;
                 StarMapMatch match = new StarMapMatch(refMap, BuildStarMap(img, starSearchBoxSize, starSearchStarSize, mapSize), compID++);
                 if (!match.Match()) return false;
-                match.RemoveLargeOffsets(Math.Max(Module1.jb(img.GetCurrentMatrix()), Module1.ja(img.GetCurrentMatrix())));
+                match.RemoveLargeOffsets(Math.Max(Module1.MultiMatrixWidth(img.GetCurrentMatrix()), Module1.MultiMatrixHeight(img.GetCurrentMatrix())));
                 match.SortByError();
                 QuadrupleMatch best = null;
                 int bestVotes = 0;
@@ -145,7 +145,7 @@ namespace CSEngine
                 if (best == null) return false;
                 match.GlobalMatch = best;
                 MultiMatrix* m = img.GetCurrentMatrix();
-                MultiMatrix* temp = Module1.ij(m);
+                MultiMatrix* temp = Module1.CopyMultiMatrix(m);
                 for (int p = 0; p < m->Planes; p++)
                 {
                     Matrix* src = MatrixMemory.Plane(m, p), dst = MatrixMemory.Plane(temp, p);
@@ -205,7 +205,7 @@ namespace CSEngine
         {
             File f = GetFile(id);
             if (f == null) return -1;
-            MultiMatrix* m = Module1.ij(f.GetCurrentMatrix());
+            MultiMatrix* m = Module1.CopyMultiMatrix(f.GetCurrentMatrix());
             for (int p = 0; p < m->Planes; p++)
             {
                 Matrix* a = MatrixMemory.Plane(m, p);

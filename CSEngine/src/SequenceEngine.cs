@@ -33,67 +33,67 @@ namespace CSEngine
         public delegate void AbortExposureDelegate();
         public delegate void SequenceFinishedDelegate();
 
-        private NewExposureDelegate mu;
+        private NewExposureDelegate NewExposureHandler;
         public event NewExposureDelegate NewExposure
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 	        add
 	        {
-                mu = (NewExposureDelegate)System.Delegate.Combine(mu, value);
+                NewExposureHandler = (NewExposureDelegate)System.Delegate.Combine(NewExposureHandler, value);
 	        }
             [MethodImpl(MethodImplOptions.Synchronized)]
 	        remove
 	        {
-                mu = (NewExposureDelegate)System.Delegate.Remove(mu, value);
+                NewExposureHandler = (NewExposureDelegate)System.Delegate.Remove(NewExposureHandler, value);
 	        }
         }
         /// <summary>
         /// The delegate is copied to a local first, so a handler removed on another thread cannot
         /// leave a null between the check and the call.
         /// </summary>
-        protected void raise_NewExposure(Definitions.FrameType value0, Definitions.ExposureSequenceType value1, int value2, int value3, int value4, [MarshalAs(UnmanagedType.U1)] bool value5, System.ValueType value6, [MarshalAs(UnmanagedType.U1)] bool value7, int value8)
+        protected void raise_NewExposure(Definitions.FrameType frameType, Definitions.ExposureSequenceType exposureType, int exposureLenght, int binX, int binY, [MarshalAs(UnmanagedType.U1)] bool useROI, System.ValueType roi, [MarshalAs(UnmanagedType.U1)] bool isCreateNewBuffer, int preExposureDelay)
         {
-            NewExposureDelegate d = mu;
-            if (d != null) d(value0, value1, value2, value3, value4, value5, value6, value7, value8);
+            NewExposureDelegate d = NewExposureHandler;
+            if (d != null) d(frameType, exposureType, exposureLenght, binX, binY, useROI, roi, isCreateNewBuffer, preExposureDelay);
         }
 
-        private AbortExposureDelegate mv;
+        private AbortExposureDelegate AbortExposureHandler;
         public event AbortExposureDelegate AbortExposure
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 	        add
 	        {
-                mv = (AbortExposureDelegate)System.Delegate.Combine(mv, value);
+                AbortExposureHandler = (AbortExposureDelegate)System.Delegate.Combine(AbortExposureHandler, value);
 	        }
             [MethodImpl(MethodImplOptions.Synchronized)]
 	        remove
 	        {
-                mv = (AbortExposureDelegate)System.Delegate.Remove(mv, value);
+                AbortExposureHandler = (AbortExposureDelegate)System.Delegate.Remove(AbortExposureHandler, value);
 	        }
         }
         protected void raise_AbortExposure()
         {
-            AbortExposureDelegate d = mv;
+            AbortExposureDelegate d = AbortExposureHandler;
             if (d != null) d();
         }
 
-        private SequenceFinishedDelegate mw;
+        private SequenceFinishedDelegate SequenceFinishedHandler;
         public event SequenceFinishedDelegate SequenceFinished
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 	        add
 	        {
-                mw = (SequenceFinishedDelegate)System.Delegate.Combine(mw, value);
+                SequenceFinishedHandler = (SequenceFinishedDelegate)System.Delegate.Combine(SequenceFinishedHandler, value);
 	        }
             [MethodImpl(MethodImplOptions.Synchronized)]
 	        remove
 	        {
-                mw = (SequenceFinishedDelegate)System.Delegate.Remove(mw, value);
+                SequenceFinishedHandler = (SequenceFinishedDelegate)System.Delegate.Remove(SequenceFinishedHandler, value);
 	        }
         }
         protected void raise_SequenceFinished()
         {
-            SequenceFinishedDelegate d = mw;
+            SequenceFinishedDelegate d = SequenceFinishedHandler;
             if (d != null) d();
         }
 
@@ -133,7 +133,7 @@ namespace CSEngine
                 }
             if (first != null)
             {
-                if (mu != null) mu(first.ExposureType, Definitions.ExposureSequenceType.Sequence,
+                if (NewExposureHandler != null) NewExposureHandler(first.ExposureType, Definitions.ExposureSequenceType.Sequence,
                                 first.ExposureDuration, first.BinX, first.BinY, false, null, true, delay * 1000);
                 // NrRuns is incremented only after the event is raised, so handlers still see the
                 // count before this frame.
@@ -144,7 +144,7 @@ namespace CSEngine
             {
                 // With no runnable task left, the sequence ends and SequenceFinished is raised.
                 IsRunning = false;
-                if (mw != null) mw();
+                if (SequenceFinishedHandler != null) SequenceFinishedHandler();
             }
         }
 
@@ -192,7 +192,7 @@ namespace CSEngine
         public bool StopSequence()
         {
             IsRunning = false;
-            if (mv != null) mv();
+            if (AbortExposureHandler != null) AbortExposureHandler();
             return true;
         }
 

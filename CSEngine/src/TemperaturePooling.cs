@@ -16,25 +16,25 @@ namespace CSEngine
         public delegate void NewTemperatureDelegate( double temperature,  double target, double power);
 
 
-        static NewTemperatureDelegate mz;
+        static NewTemperatureDelegate NewTemperatureHandler;
 
         public static event NewTemperatureDelegate NewTemperature
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
 	        add
 	        {
-                mz= (NewTemperatureDelegate)System.Delegate.Combine(mz, value);
+                NewTemperatureHandler= (NewTemperatureDelegate)System.Delegate.Combine(NewTemperatureHandler, value);
 	        }
             [MethodImpl(MethodImplOptions.Synchronized)]
 	        remove
 	        {
-                mz= (NewTemperatureDelegate)System.Delegate.Remove(mz, value);
+                NewTemperatureHandler= (NewTemperatureDelegate)System.Delegate.Remove(NewTemperatureHandler, value);
 	        }
         }
-        static protected void raise_NewTemperature(double value0, double value1, double value2)
+        static protected void raise_NewTemperature(double temperature, double target, double power)
         {
-            NewTemperatureDelegate d = mz; 
-            if (d != null) d(value0, value1, value2);
+            NewTemperatureDelegate d = NewTemperatureHandler; 
+            if (d != null) d(temperature, target, power);
         }
 
         static int Generation;

@@ -24,7 +24,7 @@ namespace CSEngine
             if (ptr2 != null)
             {
                 ptr = ptr2;
-                Module1.ih(ptr);
+                Module1.FreeMultiMatrixPlanes(ptr);
                 Module1.delete((void*)ptr);
             }
             // Nulling the pointer makes a repeated Dispose call a no-op instead of deleting the

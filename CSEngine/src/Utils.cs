@@ -24,7 +24,7 @@ namespace Utils
         public static Matrix* Get(MultiMatrix* m, int plane) { return MatrixMemory.Plane(m, plane); }
 
         /// <summary>A new copy of a.</summary>
-        public static Matrix* matrix(Matrix* a) { return Module1.hi(a, 0, 0, a->Width, a->Height, false); }
+        public static Matrix* matrix(Matrix* a) { return Module1.CopyMatrixArea(a, 0, 0, a->Width, a->Height, false); }
 
         public static void matrix_transform_scalar(Matrix* a, float scalar)
         {
@@ -42,7 +42,7 @@ namespace Utils
             for (int p = 0; p < m->Planes; p++)
             {
                 Matrix* a = MatrixMemory.Plane(m, p);
-                MatrixMemory.Replace(a, Module1.hu(a->Width + left + right, a->Height + top + bottom, a));
+                MatrixMemory.Replace(a, Module1.ResampleMatrix(a->Width + left + right, a->Height + top + bottom, a));
             }
         }
 
