@@ -5,23 +5,23 @@ namespace LLDrv
 {
     public class CameraSpecs
     {
-        public short MaxBinX = new short();
-        public short MaxBinY = new short();
-        public float PixelSizeX = new float();
-        public float PixelSizeY = new float();
-        public bool CanSetTemperature = new bool();
-        public bool CanGetCoolerPower = new bool();
-        public int MaxADU = new int();
-        public double FullWellCapacity = new double();
-        public double ElectronsPerADU = new double();
-        public string Description = null;
-        public bool CanAsymmetricBin = new bool();
-        public int CameraXSize = new int();
-        public int CameraYSize = new int();
-        public bool IsColor = new bool();
-        public sbyte Model = new sbyte();
-        public short DefaultGain = new short();
-        public short DefaultOffset = new short();
+        public short MaxBinX;
+        public short MaxBinY;
+        public float PixelSizeX;
+        public float PixelSizeY;
+        public bool CanSetTemperature;
+        public bool CanGetCoolerPower;
+        public int MaxADU;
+        public double FullWellCapacity;
+        public double ElectronsPerADU;
+        public string Description;
+        public bool CanAsymmetricBin;
+        public int CameraXSize;
+        public int CameraYSize;
+        public bool IsColor;
+        public sbyte Model;
+        public short DefaultGain;
+        public short DefaultOffset;
     }
 
     public unsafe partial class LowLevelDriver
@@ -74,11 +74,10 @@ namespace LLDrv
 
             // Specs is set to null in the constructor and not assigned here. The getters that read
             // Specs will throw NullReferenceException until it is set.
-            CameraSpecs Specs = this.Specs;
-            if (x > Specs.MaxBinX || y > Specs.MaxBinY)
+            if (x > this.Specs.MaxBinX || y > this.Specs.MaxBinY)
                 throw new Exception("Invalid Binning values");
 
-            if (x != y && !Specs.CanAsymmetricBin)
+            if (x != y && !this.Specs.CanAsymmetricBin)
                 throw new Exception("Invalid Binning values");
 
 
@@ -114,53 +113,45 @@ namespace LLDrv
 
         public int GetCameraXSize()
         {
-            CameraSpecs Specs = this.Specs;
-            return Specs.CameraXSize;
+            return this.Specs.CameraXSize;
         }
 
         public int GetCameraYSize()
         {
-            CameraSpecs Specs = this.Specs;
-            return Specs.CameraYSize;
+            return this.Specs.CameraYSize;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public bool CanAsymmetricBin()
         {
-            CameraSpecs Specs = this.Specs;
-            return Specs.CanAsymmetricBin;
+            return this.Specs.CanAsymmetricBin;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public bool CanGetCoolerPower()
         {
-            CameraSpecs Specs = this.Specs;
-            return Specs.CanGetCoolerPower;
+            return this.Specs.CanGetCoolerPower;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public bool CanSetTemperature()
         {
-            CameraSpecs Specs = this.Specs;
-            return Specs.CanSetTemperature;
+            return this.Specs.CanSetTemperature;
         }
 
         public string GetDescription()
         {
-            CameraSpecs Specs = this.Specs;
-            return Specs.Description;
+            return this.Specs.Description;
         }
 
         public double GetElectronsPerADU()
         {
-            CameraSpecs Specs = this.Specs;
-            return Specs.ElectronsPerADU;
+            return this.Specs.ElectronsPerADU;
         }
 
         public double GetFullWellCapacity()
         {
-            CameraSpecs Specs = this.Specs;
-            return Specs.FullWellCapacity;
+            return this.Specs.FullWellCapacity;
         }
 
         public int GetLastImageColorShiftX()
@@ -175,24 +166,22 @@ namespace LLDrv
 
         public int GetLastImageColorShiftY()
         {
-            int Y;
             if (!this.IsLastImageColor())
                 return 0;
 
             // The vertical shift follows the subframe start row modulo 4: a start of 0 gives 0, 2
             // gives 2, 3 gives 1 and 1 gives 3. For example, a start row of 5 gives 5 % 4 == 1, so
             // the shift is 3.
-            Y = this.Y;
-            if ((Y % 4) == 0)
+            if ((this.Y % 4) == 0)
                 return 0;
 
-            if ((Y % 2) == 0)
+            if ((this.Y % 2) == 0)
                 return 2;
 
-            if (((Y + 1) % 4) == 0)
+            if (((this.Y + 1) % 4) == 0)
                 return 1;
 
-            if (((Y + 3) % 4) == 0)
+            if (((this.Y + 3) % 4) == 0)
                 return 3;
 
             return 0;
@@ -201,17 +190,15 @@ namespace LLDrv
         [return: MarshalAs(UnmanagedType.U1)]
         public bool IsColor()
         {
-            CameraSpecs Specs = this.Specs;
-            return Specs.IsColor;
+            return this.Specs.IsColor;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public bool IsLastImageColor()
         {
-            CameraSpecs Specs = this.Specs;
             // A frame counts as color only on a color sensor at 1x1 binning. Any binning makes
             // both color shifts return 0.
-            if (Specs.IsColor && this.GetBinX() == 1 && this.GetBinY() == 1)
+            if (this.Specs.IsColor && this.GetBinX() == 1 && this.GetBinY() == 1)
                 return true;
             return false;
         }
@@ -240,10 +227,6 @@ namespace LLDrv
 
         public void StartExposure(int duration)
         {
-
-            bool StartExpoResult;
-            System.DateTime StartExpoTime;
-
             if (duration < 0)
                 throw new Exception("Invalid duration");
 
@@ -265,11 +248,8 @@ namespace LLDrv
             // The duration and start time are recorded before the device call, so they stay
             // updated even if StartExposure throws.
             this.LastExposureDuration = duration;
-            StartExpoTime = System.DateTime.Now;
-
-            this.StartTime = StartExpoTime;
-            StartExpoResult = this.Device->StartExposure((uint)duration);
-            if (StartExpoResult != true)
+            this.StartTime = System.DateTime.Now;
+            if (!this.Device->StartExposure((uint)duration))
                 throw new Exception("Start exposure failed.");
 
             // This is set only after the device accepts the exposure. Until then
@@ -294,20 +274,17 @@ namespace LLDrv
 
         public int GetMaxADU()
         {
-            CameraSpecs Specs = this.Specs;
-            return Specs.MaxADU;
+            return this.Specs.MaxADU;
         }
 
         public short GetMaxBinX()
         {
-            CameraSpecs Specs = this.Specs;
-            return Specs.MaxBinX;
+            return this.Specs.MaxBinX;
         }
 
         public short GetMaxBinY()
         {
-            CameraSpecs Specs = this.Specs;
-            return Specs.MaxBinY;
+            return this.Specs.MaxBinY;
         }
 
         public void SetSubframeX(int x)
@@ -363,14 +340,12 @@ namespace LLDrv
 
         public float GetPixelSizeX()
         {
-            CameraSpecs Specs = this.Specs;
-            return Specs.PixelSizeX;
+            return this.Specs.PixelSizeX;
         }
 
         public float GetPixelSizeY()
         {
-            CameraSpecs Specs = this.Specs;
-            return Specs.PixelSizeY;
+            return this.Specs.PixelSizeY;
         }
 
         public void PulseGuide(int direction, int duration)
@@ -396,8 +371,7 @@ namespace LLDrv
         {
             // The duty cycle is halved before it is sent to the device. For example, 200 is sent
             // as 100, and odd values lose their low bit.
-            ushort Cycle = (ushort)((uint)cycle >> 1);
-            this.Device->SetCoolingDutyCycle(Cycle);
+            this.Device->SetCoolingDutyCycle((ushort)(cycle >> 1));
         }
 
         public ushort GetCoolingDutyCycle()
@@ -408,7 +382,7 @@ namespace LLDrv
         public double GetCoolingPower()
         {
             if (this.Device->CanGetCoolerPower())
-                return ((uint)this.GetCoolingDutyCycle()) / 50.0;
+                return this.GetCoolingDutyCycle() / 50.0;
             else
                 return 0.0;
         }
@@ -423,14 +397,12 @@ namespace LLDrv
 
         private void UpdateROI()
         {
-            int H;
-            H = this.Height;
             // At 1x vertical binning an odd height is sent to the device one row taller, so the
             // requested ROI is always even. For example, a height of 101 goes out as 102.
             // GetSubframeHeight takes this extra row off again.
             if (this.Height % 2 != 0 && this.GetBinY() <= 1U)
             {
-                this.Device->SetROI((uint)this.X, (uint)this.Y, (uint)this.Width, (uint)(H + 1));
+                this.Device->SetROI((uint)this.X, (uint)this.Y, (uint)this.Width, (uint)(this.Height + 1));
             }
             else
             {
@@ -482,7 +454,7 @@ namespace LLDrv
             // and the text follows the current culture's decimal separator.
             firmwareVersion = *(byte*)myPtr;
             Marshal.FreeHGlobal(myPtr);
-            float fw = (float)((float)firmwareVersion / 100.0);
+            float fw = (float)(firmwareVersion / 100.0);
             return Convert.ToString(fw);
         }
 
