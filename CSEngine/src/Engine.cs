@@ -212,9 +212,9 @@ namespace CSEngine
             FileManager fm = new FileManager();
             foreach (File f in FileMan.Files)
             {
-                foreach (int num in fileIDs)
+                foreach (int fileID in fileIDs)
                 {
-                    if (f.ID == num) fm.AppendFile(f);
+                    if (f.ID == fileID) fm.AppendFile(f);
                 }
             }
             MultiFileOperations mfo = new MultiFileOperations(fm);

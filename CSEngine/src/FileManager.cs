@@ -69,17 +69,8 @@ namespace CSEngine
             {
                 if(f.ID == fileID)
                 {
-                    byte result = 0;
                     // A non-zero result from SaveAs gives true. An unknown file ID gives false.
-                    if (f.SaveAs(filename) == 0)
-                    { 
-                        result = 0;
-                    }
-                    else
-                    {
-                        result = 1;
-                    }
-                    return result != 0;
+                    return f.SaveAs(filename) != 0;
                 }
             }
             return false;
@@ -258,7 +249,7 @@ namespace CSEngine
 
             Matrix* m = matrix(Get(mL, 0));
             matrix_transform_scalar(m, 1.5259022E-05f);
-            set_lum(mRGB, m, ((float)lumPercentage) / 100.0f);
+            set_lum(mRGB, m, lumPercentage / 100.0f);
 
             float newSumRGB = getPixelSum(mRGB);
             // Restores the original pixel sum. For example, if the sum was 1000 before and 1250
@@ -266,9 +257,7 @@ namespace CSEngine
             matrix_transform_scalar(mRGB, (sumRGB / (newSumRGB)));
 
 
-            string newName = "LRGB";
-
-            GetFile(fileID).FileName = newName;
+            GetFile(fileID).FileName = "LRGB";
 
             // Only the temporary matrix built from the luminance plane is freed. The luminance
             // file itself stays open.

@@ -334,14 +334,13 @@ internal partial class Module1 {
             {
                 break;
             }
-            double num2 = _X;
-            _X = (float)(num2 * num2);
+            _X *= _X;
         }
         if (_Y < 0)
         {
-            return (float)(1d / (double)result);
+            return (float)(1d / result);
         }
-        return (float)(double)result;
+        return result;
     }
 
     internal unsafe static float ComputeMatrixScale(Matrix* a)
@@ -388,9 +387,9 @@ internal partial class Module1 {
         }
         if (num <= 1f)
         {
-            return (float)((double)num * 1.5 * (double)num * (double)num - (double)num * 2.5 * (double)num + 1.0);
+            return (float)(num * 1.5 * num * num - num * 2.5 * num + 1.0);
         }
-        return (float)((double)num * 2.5 * (double)num - (double)num * 0.5 * (double)num * (double)num - (double)num * 4.0 + 2.0);
+        return (float)(num * 2.5 * num - num * 0.5 * num * num - num * 4.0 + 2.0);
     }
 
     internal unsafe static MultiMatrix* CropMultiMatrix(MultiMatrix* a, int x, int y, int width, int height)
@@ -401,29 +400,11 @@ internal partial class Module1 {
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsDllMainReasonInvalid()
     {
-        int num;
         if (__native_dllmain_reason == uint.MaxValue)
-        {
-            num = 0;
-        }
-        else
-        {
-            num = 1;
-        }
-        if (0 == (byte)num)
         {
             return true;
         }
-        int num2;
-        if ((byte)((__native_dllmain_reason == 1) ? 1 : 0) == 0 && (byte)((__native_dllmain_reason == 0) ? 1 : 0) == 0)
-        {
-            num2 = 1;
-        }
-        else
-        {
-            num2 = 0;
-        }
-        return 0 != (byte)num2;
+        return __native_dllmain_reason != 1 && __native_dllmain_reason != 0;
     }
 
     internal static void ThrowNestedLoadFailure(Exception innerException, Exception nestedException)
@@ -457,16 +438,7 @@ internal partial class Module1 {
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsStartupPending()
     {
-        int num;
-        if ((IsDefaultDomainInitialized() && !StartupCompleted) || (IsNativeInitialized() && !NativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized))
-        {
-            num = 1;
-        }
-        else
-        {
-            num = 0;
-        }
-        return 0 != (byte)num;
+        return (IsDefaultDomainInitialized() && !StartupCompleted) || (IsNativeInitialized() && !NativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -700,16 +672,7 @@ internal partial class Module1 {
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool HasValueHandle()
     {
-        int num;
-        if (GetValueHandleObject() == null)
-        {
-            num = 0;
-        }
-        else
-        {
-            num = 1;
-        }
-        return 0 != (byte)num;
+        return GetValueHandleObject() != null;
     }
 
     [SecurityCritical]
@@ -797,12 +760,11 @@ internal partial class Module1 {
     [SecurityCritical]
     internal unsafe static int _initatexit_m()
     {
-        bool result = true;
         int num = 0;
-        if (AcquireLockDepth() == result)
+        if (AcquireLockDepth())
         {
-            IntPtr num2 = Marshal.AllocHGlobal(256);
-            __onexitbegin_m = (delegate*<void>*)EncodePointer(num2.ToPointer());
+            IntPtr ptr = Marshal.AllocHGlobal(256);
+            __onexitbegin_m = (delegate*<void>*)EncodePointer(ptr.ToPointer());
             __onexitend_m = __onexitbegin_m;
             __exit_list_size = 32uL;
             num = 1;
@@ -814,8 +776,7 @@ internal partial class Module1 {
     [DebuggerStepThrough]
     internal unsafe static int _initatexit_app_domain()
     {
-        bool flag = true;
-        if (AcquireLockDepth() == flag)
+        if (AcquireLockDepth())
         {
             IntPtr ptr = Marshal.AllocHGlobal(256);
             __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(ptr.ToPointer());

@@ -37,8 +37,8 @@ namespace CSEngine
             int mapsize = Module1.MultiMatrixHeight(reference.GetCurrentMatrix()) / 4;
             // GetCorrelation writes its result offsets through these two unmanaged floats, so they
             // must stay allocated until the loop ends.
-            float* direction = (float*)Module1.@new(sizeof(float)); if (direction != null) *direction = 0;
-            float* star = (float*)Module1.@new(sizeof(float)); if (star != null) *star = 0;
+            float* offsetX = (float*)Module1.@new(sizeof(float)); if (offsetX != null) *offsetX = 0;
+            float* offsetY = (float*)Module1.@new(sizeof(float)); if (offsetY != null) *offsetY = 0;
             foreach (File img in Manager.Files)
             {
                 // The reference image is skipped, so it stays the fixed frame that every other
@@ -46,23 +46,23 @@ namespace CSEngine
                 if (FileIDs.Contains(img.ID) && img.ID != referenceFile)
                 {
                     // The first pass searches around a zero offset with the 0.3 and 40 settings.
-                    GetCorrelation(height, width, mapsize, mapsize, 0, 0, reference, img, direction, star, 0.3f, 40);
-                    double x = Module1.floorf(*direction);
-                    double y = Module1.floorf(*star);                
+                    GetCorrelation(height, width, mapsize, mapsize, 0, 0, reference, img, offsetX, offsetY, 0.3f, 40);
+                    double x = Module1.floorf(*offsetX);
+                    double y = Module1.floorf(*offsetY);                
                     // The second pass searches around the floored first result with the 1.0 and 5
                     // settings. Its own result is added on top, so the total shift is the floor
                     // plus this residual.
-                    GetCorrelation(height, width, mapsize, mapsize, (int)x, (int)y, reference, img, direction, star, 1.0f, 5);
-                    x = *direction + x;
-                    y = *star + y;
+                    GetCorrelation(height, width, mapsize, mapsize, (int)x, (int)y, reference, img, offsetX, offsetY, 1.0f, 5);
+                    x = *offsetX + x;
+                    y = *offsetY + y;
                     MultiMatrix* temp = Module1.CopyMultiMatrix(img.GetCurrentMatrix());
                     // The image is moved by the negated total offset so it lands on the reference.
                     Module1.ShiftMultiMatrix(temp, (float)-x, (float)-y);
                     img.ReplaceImage(temp, false);
                 }
             }
-            Module1.delete(direction);
-            Module1.delete(star);
+            Module1.delete(offsetX);
+            Module1.delete(offsetY);
             return true;
 
         }

@@ -224,13 +224,13 @@ namespace CSEngine
                 // TotalDuration leaves bias exposures out of the time. The start delay counts only
                 // until the first frame is requested.
                 bool started = TotalNrFramesDone > 0;
-                float t = started ? 0 : (float)(TimeBeforeStart);
+                float t = started ? 0 : TimeBeforeStart;
                 int nr = 0;
                 foreach (SequenceTask task in Tasks)
                 {
                     int r = task.Repeats;
                     int currentR = task.NrRuns;
-                    t += (float)(task.ExposureDuration / 1000 * (r - currentR));
+                    t += task.ExposureDuration / 1000 * (r - currentR);
                     nr += (r - currentR);
                 }
 
@@ -242,12 +242,12 @@ namespace CSEngine
         }
         public ValueType TotalDuration { get
         {
-            float t = (float)(TimeBeforeStart);
+            float t = TimeBeforeStart;
             int nr = 0;
             foreach (SequenceTask task in Tasks)
             {
                 if (task.ExposureType != Definitions.FrameType.Bias)
-                    t += (float)(task.ExposureDuration / 1000 * (task.Repeats));
+                    t += task.ExposureDuration / 1000 * task.Repeats;
                 nr += (task.Repeats);
             }
 

@@ -231,15 +231,14 @@ namespace CSEngine
 
             //do a little bit more determining...in the end, we need to store
             //individual stars from the quad in specific locations.
-            Star abPair = this.FirstStar;
             //Grab the other star
-            if (a != abPair && a != this.SecondStar && a != this.ThirdStar)
+            if (a != this.FirstStar && a != this.SecondStar && a != this.ThirdStar)
                 this.FourthStar = a;
-            if (b != abPair && b != this.SecondStar && b != this.ThirdStar)
+            if (b != this.FirstStar && b != this.SecondStar && b != this.ThirdStar)
                 this.FourthStar = b;
-            if (c != abPair && c != this.SecondStar && c != this.ThirdStar)
+            if (c != this.FirstStar && c != this.SecondStar && c != this.ThirdStar)
                 this.FourthStar = c;
-            if (d != abPair && d != this.SecondStar && d != this.ThirdStar)
+            if (d != this.FirstStar && d != this.SecondStar && d != this.ThirdStar)
                 this.FourthStar = d;
             this.ABDist = relations[longestDist].Distance;
             //Now make the four distance relation thing work
@@ -249,18 +248,17 @@ namespace CSEngine
             this.FindDistance(this.SecondStar, this.ThirdStar);
             this.FindDistance(this.SecondStar, this.FourthStar);
             //Find the mid point of AB
-            Star mapElement = this.FirstStar;
             // Either branch yields the same midpoint; for example X values 10 and 30 give 20
             // whichever star is A.
-            double abX = (mapElement.X - this.SecondStar.X) * 0.5 + this.SecondStar.X;
-            if (mapElement.X < this.SecondStar.X)
+            double abX = (this.FirstStar.X - this.SecondStar.X) * 0.5 + this.SecondStar.X;
+            if (this.FirstStar.X < this.SecondStar.X)
             {
-                abX = (this.SecondStar.X - mapElement.X) * 0.5 + mapElement.X;
+                abX = (this.SecondStar.X - this.FirstStar.X) * 0.5 + this.FirstStar.X;
             }
-            double abY = (mapElement.Y - this.SecondStar.Y) * 0.5 + this.SecondStar.Y;
-            if (mapElement.Y < this.SecondStar.Y)
+            double abY = (this.FirstStar.Y - this.SecondStar.Y) * 0.5 + this.SecondStar.Y;
+            if (this.FirstStar.Y < this.SecondStar.Y)
             {
-                abY = (this.SecondStar.Y - mapElement.Y) * 0.5 + mapElement.Y;
+                abY = (this.SecondStar.Y - this.FirstStar.Y) * 0.5 + this.FirstStar.Y;
             }
             //Determine if the distance from the mid to star C is <= half the AB distance
             double midToC = Math.Sqrt(Math.Pow(abY - this.ThirdStar.Y, 2) + Math.Pow(abX - this.ThirdStar.X, 2));
@@ -271,35 +269,30 @@ namespace CSEngine
             }
             //If it is inside the AB circle, try it for D
             double midToD = Math.Sqrt(Math.Pow(abY - this.FourthStar.Y, 2) + Math.Pow(abX - this.FourthStar.X, 2));
-            double ab = this.ABDist;
-            if (midToD > ab * 0.5)
+            if (midToD > this.ABDist * 0.5)
             {
                 this.IsValid = false;
                 return;
             }
 
             //Finally, calculate the ABAngle
-            double abAngle;
             // Asin alone covers only -90 to +90 degrees, so the X test below mirrors the angle
             // into the left half-plane when B lies left of A.
-            abAngle = Math.Asin((this.SecondStar.Y - this.FirstStar.Y) / ab);
+            double abAngle = Math.Asin((this.SecondStar.Y - this.FirstStar.Y) / this.ABDist);
             this.ABAngle = abAngle;
-            mapElement = this.FirstStar;
-            if (this.SecondStar.X < mapElement.X)
+            if (this.SecondStar.X < this.FirstStar.X)
             {
                 this.ABAngle = 3.14159265 - abAngle;
             }
             //Rotate the AC and AD angles to conform to the angle of AB with respect to horizontal
             double rotationDelta = this.ABAngle - 0.7853981625;
-            double acAngle;
-            acAngle = Math.Asin((this.ThirdStar.Y - mapElement.Y) / distAC);
-            mapElement = this.FirstStar;
-            if (this.ThirdStar.X < mapElement.X)
+            double acAngle = Math.Asin((this.ThirdStar.Y - this.FirstStar.Y) / distAC);
+            if (this.ThirdStar.X < this.FirstStar.X)
             {
                 acAngle = 3.14159265 - acAngle;
             }
             // Same half-plane correction as for AC, so D's angle covers the full circle around A.
-            double adAngle = Math.Asin((this.FourthStar.Y - mapElement.Y) / distAD);
+            double adAngle = Math.Asin((this.FourthStar.Y - this.FirstStar.Y) / distAD);
             if (this.FourthStar.X < this.FirstStar.X)
             {
                 adAngle = 3.14159265 - adAngle;

@@ -107,16 +107,15 @@ namespace CSEngine
                             addMe.OffsetY = Reference.Quadruples[ctr].FirstStar.Y - Compare.Quadruples[ctr2].FirstStar.Y / Scale;
                             
                             //Fine Tuned Offset Calculation
-                            double tmp1 = 0.0, tmp2 = 0.0;
-                            StarMap aRef = Compare;
+                            double rotatedX = 0.0, rotatedY = 0.0;
                             // Undoes the rotation of the compare A star about the compare image
                             // center before the offset is taken, replacing the rough offset above.
-                            Quadruple.RotateCoordinates(addMe.Rotation, Compare.Quadruples[ctr2].FirstStar.X, aRef.Quadruples[ctr2].FirstStar.Y, aRef.ImageCenterX, aRef.ImageCenterY, ref tmp1, ref tmp2);
+                            Quadruple.RotateCoordinates(addMe.Rotation, Compare.Quadruples[ctr2].FirstStar.X, Compare.Quadruples[ctr2].FirstStar.Y, Compare.ImageCenterX, Compare.ImageCenterY, ref rotatedX, ref rotatedY);
                             // The stored Scale is reset to 1, yet the local Scale is still used to
                             // divide the offsets below.
                             addMe.Scale = 1.0;
-                            addMe.OffsetX = (Reference.Quadruples[ctr].FirstStar.X - tmp1 / Scale);
-                            addMe.OffsetY = (Reference.Quadruples[ctr].FirstStar.Y - tmp2 / Scale);
+                            addMe.OffsetX = (Reference.Quadruples[ctr].FirstStar.X - rotatedX / Scale);
+                            addMe.OffsetY = (Reference.Quadruples[ctr].FirstStar.Y - rotatedY / Scale);
                             //End of Fine Tuned Offset Calculation
                             
                             double diffCx = Reference.Quadruples[ctr].Cx - Compare.Quadruples[ctr2].Cx;

@@ -19,13 +19,10 @@ namespace CSEngine
         /// <summary>Releases the native matrix held by FileMatrix.</summary>
         private unsafe void FreeMatrix()
         {
-            MultiMatrix* ptr;
-            MultiMatrix* ptr2 = FileMatrix;
-            if (ptr2 != null)
+            if (FileMatrix != null)
             {
-                ptr = ptr2;
-                Module1.FreeMultiMatrixPlanes(ptr);
-                Module1.delete((void*)ptr);
+                Module1.FreeMultiMatrixPlanes(FileMatrix);
+                Module1.delete(FileMatrix);
             }
             // Nulling the pointer makes a repeated Dispose call a no-op instead of deleting the
             // same matrix twice.
