@@ -113,7 +113,7 @@ namespace CameraStudio
 
             // The model value is also cut to one byte, so the Lyuba models 101 and 102 are written
             // as 0x65 and 0x66.
-            ba[0] = (byte)((short)m);
+            ba[0] = (byte)m;
 
             String hexString = ByteArrayToString(ba);
             try
@@ -156,13 +156,13 @@ namespace CameraStudio
                         {
                             // Columns 9 to 14 of the line are the first three data bytes after the
                             // record header, in order: model, hardware version, marker.
-                            string hexNoOfCols = s.Substring(9, 2);
+                            string hexModel = s.Substring(9, 2);
                             string hexHW = s.Substring(11, 2);
                             string FlashSet = s.Substring(13, 2);
 
-                            int noOfColsret = int.Parse(hexNoOfCols, System.Globalization.NumberStyles.HexNumber);
+                            int model = int.Parse(hexModel, System.Globalization.NumberStyles.HexNumber);
                             hardwareVersion = int.Parse(hexHW, System.Globalization.NumberStyles.HexNumber);
-                            m = (Model)((short)noOfColsret);
+                            m = (Model)model;
                             // A marker other than FlashSetString, such as the FF written by
                             // ClearFlash, means the page was never programmed.
                             if (FlashSet != FlashSetString)

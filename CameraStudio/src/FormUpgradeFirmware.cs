@@ -256,7 +256,7 @@ namespace CameraStudio
 
                         // This is the mean of the four readings, e.g. (2.0 + 2.2 + 1.8 + 2.0) / 4
                         // = 2.0.
-                        noise /= (float)4;
+                        noise /= 4;
 
                         if(noise < bestNoise)
                         {
