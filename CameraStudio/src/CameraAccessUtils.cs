@@ -141,7 +141,7 @@ namespace CameraStudio
             hardwareVersion = 0;
             m = Model.ModelOrionColor;
             string command = Application.StartupPath + "\\RFlash.bat ";
-            string tempFile = Path.GetTempPath() + "userpage.hex";
+            string tempFile = Path.GetTempPath() + UserPageFile;
 
             try
             {

@@ -469,12 +469,12 @@ namespace ASCOM.MivaRa
                         // Each pixel is boxed into an object array sized NumX by NumY. The first
                         // index is x and the second is y, matching the int[,] returned by the
                         // driver.
-                        Array mestr = Array.CreateInstance(typeof(object), NumX, NumY);
+                        Array imageVariant = Array.CreateInstance(typeof(object), NumX, NumY);
 
                         for (int j = 0; j < NumY; ++j)
                             for (int i = 0; i < NumX; ++i)
-                                mestr.SetValue(img[i, j], i, j);
-                        return mestr;
+                                imageVariant.SetValue(img[i, j], i, j);
+                        return imageVariant;
                     }
                     catch (Exception ex)
                     { ThrowException(ex); }
